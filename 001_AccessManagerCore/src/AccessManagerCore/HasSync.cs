@@ -1,0 +1,11 @@
+namespace AccessManagerCore
+{
+    /// <summary>
+    /// FALSE is 0, matching the default; the numbers line up with boolean false and true.
+    /// </summary>
+    public enum HasSync
+    {
+        FALSE,
+        TRUE,
+    }
+}
