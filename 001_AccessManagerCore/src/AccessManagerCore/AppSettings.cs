@@ -8,10 +8,9 @@ using log4net.Appender;
 using log4net.Layout;
 
 using NHibernate;
-using NHibernate.Expression;
+using NHibernate.Criterion;
 using NHibernate.Cfg;
 using NHibernate.Transaction;
-using IDkit;
 
 
 namespace AccessManagerCore

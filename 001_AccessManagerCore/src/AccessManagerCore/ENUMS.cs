@@ -5,45 +5,6 @@ using NHibernate.Type;
 namespace AccessManagerCore
 {
     #region ENUM DECLARATION
-    /// <summary>
-    /// Flag values are powers of two so they can be combined. Stored sync rows hold these numbers,
-    /// so they must not change.
-    /// </summary>
-    [Serializable]
-    [Flags]
-    public enum SyncType
-    {
-        /// <summary>
-        /// To inform that the synchronization is for the Main Terminal details (IP, Port)
-        /// </summary>
-        MASTER_TERMINAL = 1,
-        /// <summary>
-        /// To inform that it is for the Time Check/Schedule for all users
-        /// </summary>
-        TIME_SCHEDULE = 2,
-        /// <summary>
-        /// To inform that it is Fingerprint template for all users
-        /// </summary>
-        FP_TEMPLATE = 4,
-        /// <summary>
-        /// To inform that it is User Setting of Terminal (Terminal/Manager)
-        /// </summary>
-        USER_SETTING = 8,
-        /// <summary>
-        /// To inform that it is Parameter values on Terminal
-        /// </summary>
-        PARAMETER_VALUES = 16,
-
-        /// <summary>
-        /// Queued by TerminalSettingsDAO when a group's settings change.
-        /// </summary>
-        GENERAL_SETTING = 32,
-        /// <summary>
-        /// synctype for shift management settings
-        /// </summary>
-        SHIFT_CONFIG = 64
-};
-
     [Serializable]
     public enum TIMESCHEDULEALGO
     {
@@ -169,11 +130,6 @@ namespace AccessManagerCore
         FRI,
         SAT
 
-    };
-
-    public enum REPORTLOGSTATUS
-    {
-        UNCONFIRMED,PREREVIEW
     };
 
     public enum RATE_MODE

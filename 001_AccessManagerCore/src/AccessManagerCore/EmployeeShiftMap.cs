@@ -15,7 +15,7 @@ namespace AccessManagerCore
     [EnableClientAccess()]
     public class EmployeeShiftMap
     {
-        private Iesi.Collections.Generic.ISet<EmployeeShiftTimeRounding> _TimeRoundings;
+        private System.Collections.Generic.ISet<EmployeeShiftTimeRounding> _TimeRoundings;
 
         /// <summary>
         /// Attributes link each rounding's ParentShiftID to ShiftID and make the roundings part of
@@ -27,7 +27,7 @@ namespace AccessManagerCore
         #region Properties
 
 
-        public virtual Iesi.Collections.Generic.ISet<EmployeeShiftTimeRounding> TimeRoundings
+        public virtual System.Collections.Generic.ISet<EmployeeShiftTimeRounding> TimeRoundings
         {
             get
             {
@@ -46,7 +46,7 @@ namespace AccessManagerCore
         /// </summary>
         public EmployeeShiftMap()
         {
-            _TimeRoundings = new HashedSet<EmployeeShiftTimeRounding>();
+            _TimeRoundings = new HashSet<EmployeeShiftTimeRounding>();
             _ShiftStart = new DateTime(2000, 1, 1);
             _ShiftEnd = new DateTime(2000, 1, 1);
             _BreakStart = new DateTime(2000, 1, 1);

@@ -3,7 +3,6 @@ namespace AccessManagerCore
     using System.ComponentModel.DataAnnotations;
     using System.ServiceModel.DomainServices.Server;
     using System.ServiceModel.DomainServices.Hosting;
-    using AccessManagerCore.Exceptions;
 
     /// <summary>
     /// Links one user to one shift. -1 marks an unsaved ID or an unset shift.

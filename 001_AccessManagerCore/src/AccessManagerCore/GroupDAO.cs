@@ -4,8 +4,8 @@ using NHibernate;
 using NHibernate.Criterion;
 using System.Collections;
 using System.Collections.Generic;
-using Common;
-using Util;
+using static AccessManagerCore.Common;
+using Util = AccessManagerCore;
 
 namespace AccessManagerCore
 {

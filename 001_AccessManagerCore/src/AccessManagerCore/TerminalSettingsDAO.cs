@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NHibernate;
 using log4net;
-using AccessManagerCore.Exceptions;
 
 namespace AccessManagerCore
 {

@@ -21,7 +21,7 @@ namespace AccessManagerCore
      
         public TriggerTermMap()
         {
-            TriggerTermScheduleMap = new Iesi.Collections.Generic.HashedSet<TriggerTermScheduleMap>();
+            TriggerTermScheduleMap = new System.Collections.Generic.HashSet<TriggerTermScheduleMap>();
         }
 
         public virtual int ID
@@ -55,7 +55,7 @@ namespace AccessManagerCore
             set { _event = value; }
         }
 
-        public virtual Iesi.Collections.Generic.ISet<TriggerTermScheduleMap> TriggerTermScheduleMap { get; set; }
+        public virtual System.Collections.Generic.ISet<TriggerTermScheduleMap> TriggerTermScheduleMap { get; set; }
 
         /// <summary>
         /// Links the schedule back to this trigger and copies TriggerID into it, so TriggerID must

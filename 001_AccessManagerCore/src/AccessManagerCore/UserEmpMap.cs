@@ -33,7 +33,7 @@ namespace AccessManagerCore
         /// </summary>
         public UserEmpMap()
         {
-            EmployeeShifts = new Iesi.Collections.Generic.HashedSet<EmployeeShiftUsersMap>();
+            EmployeeShifts = new System.Collections.Generic.HashSet<EmployeeShiftUsersMap>();
             _UserID = "";
             _EmpNo = "";
             _EmpAddr1 = "";
@@ -56,7 +56,7 @@ namespace AccessManagerCore
         /// </summary>
         public UserEmpMap( UserMap usr)
         {
-            EmployeeShifts = new Iesi.Collections.Generic.HashedSet<EmployeeShiftUsersMap>();
+            EmployeeShifts = new System.Collections.Generic.HashSet<EmployeeShiftUsersMap>();
             _UserID = usr.UserID;
             _EmpNo = "";
             _EmpAddr1 = "";
@@ -83,7 +83,7 @@ namespace AccessManagerCore
         /// Shift links for this employee, created empty in both constructors so items can be added
         /// straight away.
         /// </summary>
-        public virtual Iesi.Collections.Generic.ISet<EmployeeShiftUsersMap> EmployeeShifts { get; set; }
+        public virtual System.Collections.Generic.ISet<EmployeeShiftUsersMap> EmployeeShifts { get; set; }
 
         [Key]
         public virtual int ID { 

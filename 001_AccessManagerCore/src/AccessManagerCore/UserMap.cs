@@ -39,12 +39,12 @@ namespace AccessManagerCore
     private UserEmpMap _UserEmp;
     private EventAPBLogMap _User_APB_Status;
 
-    public virtual Iesi.Collections.Generic.ISet<UserGroupMap> UserGroupMap { get; set; }
-    public virtual Iesi.Collections.Generic.ISet<UserDeptMap> UserDeptMap { get; set; }
-    public virtual Iesi.Collections.Generic.ISet<UserFPMap> UserFPs { get; set; }
+    public virtual System.Collections.Generic.ISet<UserGroupMap> UserGroupMap { get; set; }
+    public virtual System.Collections.Generic.ISet<UserDeptMap> UserDeptMap { get; set; }
+    public virtual System.Collections.Generic.ISet<UserFPMap> UserFPs { get; set; }
     [Association("User_Shifts", "ID", "ParentID")]
     [Include]
-    public virtual Iesi.Collections.Generic.ISet<EmployeeShiftUsersMap> UserShiftMap { get; set; }
+    public virtual System.Collections.Generic.ISet<EmployeeShiftUsersMap> UserShiftMap { get; set; }
   
     /// <summary>
     /// Every collection and one-to-one child is created up front, so callers can add to them or
@@ -53,11 +53,11 @@ namespace AccessManagerCore
     public UserMap()
     {
         _ID = 0;
-        UserDeptMap = new HashedSet<UserDeptMap>();
-        UserGroupMap = new HashedSet<UserGroupMap>();
-        UserFPs = new HashedSet<UserFPMap>();
+        UserDeptMap = new HashSet<UserDeptMap>();
+        UserGroupMap = new HashSet<UserGroupMap>();
+        UserFPs = new HashSet<UserFPMap>();
         UserSMS_Email = new UserSMS_EmailMap();
-        UserShiftMap = new HashedSet<EmployeeShiftUsersMap>();
+        UserShiftMap = new HashSet<EmployeeShiftUsersMap>();
         UserEmp = new UserEmpMap();
         User_APB_Status = new EventAPBLogMap();
 
