@@ -98,14 +98,14 @@ namespace AMWebService
                     case syncType.GETSYNCDB:
                         tmp = CreateRegistrationPackage(terminalID, sess);
                         //003d
-                        tDAO.UnSync(terminalID, AccessManagerCore.SyncType.FULLSYNC);
+                        tDAO.UnSync(terminalID, AccessManagerCore.SyncType.GETSYNCDB);
                         break;
                     case syncType.USERSYNC:
                         tmp = getSQLDumpPackage(terminalID, lastsync);
                         break;
                     case syncType.DEPARTMENTSYNC:
                         tmp = CreateRegistrationPackage(terminalID, sess);
-                        tDAO.UnSync(terminalID, AccessManagerCore.SyncType.DEPARTMENTADD);
+                        tDAO.UnSync(terminalID, AccessManagerCore.SyncType.DEPARTMENT_ADD);
                         break;
                     case syncType.GROUPSSYNC:
                         break;
@@ -718,7 +718,7 @@ namespace AMWebService
 
             IList<AccessManagerCore.UserSyncMap> delusers = null;
             IList<AccessManagerCore.UserSyncMap> objsync = new List<AccessManagerCore.UserSyncMap>();
-            syncType syncType = AccessManagerCore.syncType.USERDELETE;
+            syncType syncType = global::syncType.USERDELETE;
             try
             {
                 delusers = uc.GetUserSyncList(syncType, terminalID);
@@ -1113,7 +1113,7 @@ namespace AMWebService
                             break;
 
                         default:
-                            tDAO.UnSync(terminalID, lastsync, ts);
+                            tDAO.UnSync(terminalID, (AccessManagerCore.SyncType)lastsync, ts);
                             break;
                     }
                 }

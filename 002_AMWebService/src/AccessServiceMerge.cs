@@ -13,6 +13,8 @@ using System.Web.Script.Services;
 using AccessManagerCore;
 using NHibernate;
 using AMWebService.utils;
+using System.Web.Services.Description;
+using findMeFAMII.BelsanixAccess;
 
 namespace AMWebService
 {
@@ -118,14 +120,14 @@ namespace AMWebService
 
                     case syncType.GETSYNCDB:
                         rc = CreateRegistrationPackage(terminalID, session);
-                        terminalDAO.UnSync(terminalID, AccessManagerCore.SyncType.USERSYNC);
+                        terminalDAO.UnSync(terminalID, AccessManagerCore.SyncType.USER_SYNC);
                         break;
                     case syncType.USERSYNC:
                         rc = getSQLDumpPackage(terminalID, lastsync);
                         break;
                     case syncType.DEPARTMENTSYNC:
                         rc = CreateRegistrationPackage(terminalID, session);
-                        terminalDAO.UnSync(terminalID, AccessManagerCore.SyncType.DEPARTMENTADD);
+                        terminalDAO.UnSync(terminalID, AccessManagerCore.SyncType.DEPARTMENT_ADD);
                         break;
                     case syncType.GROUPSSYNC:
                         break;
@@ -1083,10 +1085,10 @@ namespace AMWebService
                             break;
                         case syncType.INITTRIGGERS:
                             Log.Info("sendtriggers INITTRIGGERS");
-                            tDAO.UnSync(terminalID, AccessManagerCore.SyncType.TRIGGERSADD, dateexec);
+                            tDAO.UnSync(terminalID, AccessManagerCore.SyncType.TRIGGERS_ADD, dateexec);
                             break;
                         default:
-                            tDAO.UnSync(terminalID, lastsync, dateexec);
+                            tDAO.UnSync(terminalID, (AccessManagerCore.SyncType)lastsync, dateexec);
                             break;
                     }
                 }

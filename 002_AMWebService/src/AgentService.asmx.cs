@@ -303,7 +303,7 @@ namespace AMWebService
             try
             {
                 config = new ConfigMap();
-                config = m_config.getConfig(config_type);
+                config = m_config.getConfigMap(config_type);
             }
             catch (Exception x)
             {
@@ -315,7 +315,7 @@ namespace AMWebService
         private UserSMS_EmailMap GetUsersmsemail(string user)
         {
             UserSMS_EmailMap usr = new UserSMS_EmailMap();
-            usr = m_usr.getsmsemailUser(user);
+            usr = m_usr.getUser_SMS_EMail(user);
             return usr;
         }
 
@@ -323,7 +323,7 @@ namespace AMWebService
         /// The magic string in the terminal settings is the decryption key, so logs cannot be read
         /// without a settings row.
         /// </summary>
-        private void AddEventLog(byte[] encryptedLog,PhotoPart photo, TerminalSettingsMap ts, ConfigMap smsconfig, ConfigMap emailconfig)
+        private void AddEventLog(byte[] encryptedLog,PhotoPart photo, TerminalSettingsMap ts, ConfigMap smsconfig, ConfigMap emailconfig, string plainLog = null)
         {
 
             if (ts == null)
@@ -335,7 +335,7 @@ namespace AMWebService
             string timez = ts.timezone;
        
             //decrypt logs
-            string decryptedlog = Utility.Decrypt(magic_str, encryptedLog);
+            string decryptedlog = plainLog ?? Utility.Decrypt(magic_str, encryptedLog);
             Log.Debug(string.Format("log: {0}", decryptedlog));
             EventLogsMap evtLog;
             try
@@ -612,12 +612,25 @@ namespace AMWebService
             // Settings are chosen from the server's own IP addresses, not the terminal's, so all
             // logs in a request share one key and one timezone.
             ts = getTerminalSettings();
-            ConfigMap smscfg = GetConfigData(ConfigType.SMS);
-            ConfigMap emailcfg = GetConfigData(ConfigType.EMAIL);
+            ConfigMap smscfg = GetConfigData(ConfigType.SMSversion);
+            ConfigMap emailcfg = GetConfigData(ConfigType.Emailversion);
             AddEventLog(encryptedLog, photo, ts, smscfg, emailcfg);
           
             
         }
+        /// <summary>
+        /// A log sent unencrypted, as the same tab-separated line that an encrypted log holds; the
+        /// magic string must be the one in the terminal settings.
+        /// </summary>
+        public void AddEventPlainLog(string magic, Log log)
+        {
+            TerminalSettingsMap ts = getTerminalSettings();
+            if (ts == null || ts.magic_str != magic)
+                throw new Exception("No Magic found");
+            string line = string.Join("\t", Utility.Convert2Time_t(log.timestamp), log.userID, log.trigger, log.terminalSN, log.sender);
+            AddEventLog(null, log.photoPart, ts, GetConfigData(ConfigType.SMSversion), GetConfigData(ConfigType.Emailversion), line);
+        }
+
         /// <summary>
         /// The settings and SMS/email configs are read once and reused for every log in the batch.
         /// </summary>
@@ -627,8 +640,8 @@ namespace AMWebService
             int iCount = encryptedLogs.Length;
             Log.Info(string.Format("AddEventLog count: {0}",iCount)) ; 
             TerminalSettingsMap ts = getTerminalSettings();
-            ConfigMap sms = GetConfigData(ConfigType.SMS);
-            ConfigMap email = GetConfigData(ConfigType.EMAIL);
+            ConfigMap sms = GetConfigData(ConfigType.SMSversion);
+            ConfigMap email = GetConfigData(ConfigType.Emailversion);
             
             for (int i = 0; i < iCount; i++)
             {
@@ -1133,8 +1146,8 @@ namespace AMWebService
             DateTime dt = System.DateTime.UtcNow;
 
             Log.Info(string.Format("userid :{0} terminalid: {1} ",triggerID,terminalID));
-            m_trig.TriggerUnsync(stype, terminalID, triggerID, dt);
-            m_trig.CleanTriggerSync(stype, terminalID, dt);
+            m_trig.TriggerUnsync((AccessManagerCore.SyncType)stype, terminalID, triggerID, dt);
+            m_trig.CleanTriggerSync((AccessManagerCore.SyncType)stype, terminalID, dt);
         }
 
         /// <summary>
@@ -1147,7 +1160,7 @@ namespace AMWebService
             ttMaps = m_trig.GetTriggerTermBySearchOption(terminalID);
             foreach (TriggerTermMap tt in ttMaps)
             {
-                m_trig.ManualtriggerSyncToTerminal(tt.TriggerID, terminalID, Common.Sync_Status.ADD);
+                m_trig.ManualtriggerSyncToTerminal(tt.TriggerID, terminalID, Common.Sync_Status.NEW);
             }
         }
     }

@@ -165,8 +165,8 @@ namespace AMWebService
         {
             DateTime lastsync = DateTime.Now.ToUniversalTime();
             Log.Info(String.Format("userid :{0} terminalid: {1} ", bsID, terminalID));
-            m_bellsched.BellScheduleUnsync(stype, terminalID, bsID, lastsync);
-            m_bellsched.CleanBellScheduleSync(stype, terminalID, lastsync);
+            m_bellsched.BellScheduleUnsync((AccessManagerCore.SyncType)stype, terminalID, bsID, lastsync);
+            m_bellsched.CleanBellScheduleSync((AccessManagerCore.SyncType)stype, terminalID, lastsync);
         }
 
         public void BellSchedule2SQLite(string terminalID, StreamWriter sw)

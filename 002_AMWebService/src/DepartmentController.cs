@@ -177,7 +177,7 @@ namespace AMWebService
             else
             {
                 Log.Error("No department found");
-                m_dept.CleanDeptSync(lastsync, terminalID);
+                m_dept.CleanDeptSync((AccessManagerCore.SyncType)lastsync, terminalID);
             }
 
             
@@ -202,7 +202,7 @@ namespace AMWebService
             else
             {
                 Log.Error("No department found");
-                m_dept.CleanDeptSync(AccessManagerCore.SyncType.USERDELETE, terminalID);
+                m_dept.CleanDeptSync(AccessManagerCore.SyncType.USER_DELETE, terminalID);
                 return -1;
             }
 

@@ -110,7 +110,7 @@ namespace AMWebService
                 Log.Error("No groups found for syncing");
                 // With an empty list for this sync type, entries marked as synced are reset so the
                 // terminal picks them up again.
-                m_grp.CleanGroupSync(lastsync, terminalID); // move back all the Groups tagged 'SYNCED' and set them back to 'NOT SYNCED' in order for the terminal to sync again 
+                m_grp.CleanGroupSync((AccessManagerCore.SyncType)lastsync, terminalID); // move back all the Groups tagged 'SYNCED' and set them back to 'NOT SYNCED' in order for the terminal to sync again 
             }
 
             return allgrp; // return the information to the terminal
@@ -132,7 +132,7 @@ namespace AMWebService
                 else
                 {
                     Log.Error("No groups found for syncing"); // error or possible case that there was no deleted groups to retrieve
-                    m_grp.CleanGroupSync(AccessManagerCore.SyncType.GROUP_DELETE, terminalID); // move back all the Groups tagged 'SYNCED' and set them back to 'NOT SYNCED' in order for the terminal to sync again 
+                    m_grp.CleanGroupSync(AccessManagerCore.SyncType.GROUPS_DELETE, terminalID); // move back all the Groups tagged 'SYNCED' and set them back to 'NOT SYNCED' in order for the terminal to sync again 
                     return -1;
                 }
         }
@@ -461,18 +461,18 @@ namespace AMWebService
             DateTime tm = DateTime.Now.ToUniversalTime();
 
             // The same timestamp is passed to both calls so they act on the same moment.
-            m_grp.GroupUnsync(stype, terminalID, groupID, tm); // set the sync status back to 'NOT SYNCED' for the sync group <type> 
+            m_grp.GroupUnsync((AccessManagerCore.SyncType)stype, terminalID, groupID, tm); // set the sync status back to 'NOT SYNCED' for the sync group <type> 
 
-            m_grp.CleanGroupSync(stype, terminalID, tm); // clean stuck or unsynced entries in the TerminalSync table
+            m_grp.CleanGroupSync((AccessManagerCore.SyncType)stype, terminalID, tm); // clean stuck or unsynced entries in the TerminalSync table
         }
 
         public void GroupsRightsCleanSync(int accessid, int groupID, String terminalID, syncType stype) // clean group rights sync table and check
         {
             DateTime tm = DateTime.Now.ToUniversalTime();
 
-            m_grp.GroupRightsUnsync(stype, terminalID, accessid, groupID, tm); // set the sync status back to 'NOT SYNCED' for the sync group rights <type>
+            m_grp.GroupRightsUnsync((AccessManagerCore.SyncType)stype, terminalID, accessid, groupID, tm); // set the sync status back to 'NOT SYNCED' for the sync group rights <type>
 
-            m_grp.CleanGroupSync(stype, terminalID, tm); // clean stuck or unsynced entries in the TerminalSync table
+            m_grp.CleanGroupSync((AccessManagerCore.SyncType)stype, terminalID, tm); // clean stuck or unsynced entries in the TerminalSync table
         }
         private String GetDayRole(String tm_pattern)
         {
@@ -502,7 +502,7 @@ namespace AMWebService
 
         public void CleanGroupSync(syncType stype, String terminalID, DateTime tm) // remove sync entries left
         {
-            m_grp.CleanGroupSync(stype, terminalID, tm);
+            m_grp.CleanGroupSync((AccessManagerCore.SyncType)stype, terminalID, tm);
         }
 
         public void AddGroupSyncSlaveReg(String terminalID)
@@ -510,7 +510,7 @@ namespace AMWebService
             IList<GroupMap> grps = m_grp.RetrieveAll(); // get all information regarding the Group
             foreach (var g in grps)
             {
-                m_grp.ManualGroupSyncToTerminal(g.GroupID, terminalID, Common.Sync_Status.SYNC_TODO); // manually sync all Groups to the terminal after registration
+                m_grp.ManualGroupSyncToTerminal(g.GroupID, terminalID, Common.Sync_Status.NEW); // manually sync all Groups to the terminal after registration
             }
         }
         public void AddGroups(Group grp)

@@ -198,8 +198,8 @@ namespace AMWebService
         {
             DateTime time = System.DateTime.Now.ToUniversalTime();
             Log.Info(string.Format("holiday id :{0} terminalid: {1} ", hdayID, terminalID ));
-             m_hday.HolidayUnsync(stype, terminalID, hdayID, time);
-            m_hday.CleanHolidaySync(stype, terminalID, time);
+             m_hday.HolidayUnsync((AccessManagerCore.SyncType)stype, terminalID, hdayID, time);
+            m_hday.CleanHolidaySync((AccessManagerCore.SyncType)stype, terminalID, time);
         }
 
         /// <summary>

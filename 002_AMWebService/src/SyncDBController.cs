@@ -41,7 +41,7 @@ namespace AMWebService
             try
             {
                 Log.Info("GetSync with terminalID: [" + pTerminalID + "]" );
-                sync = _syncDBAccess.GetSync(pTerminalID, pSyncType);
+                sync = _syncDBAccess.GetSync(pTerminalID, (AccessManagerCore.SyncType)pSyncType);
             }
             catch (Exception ex)
             {

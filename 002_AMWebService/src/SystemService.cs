@@ -166,7 +166,7 @@ namespace AMWebService
                 {
                     Fp = new UserFPMap();
                     Fp.FPTemplate = user.fingerprints[0].image;
-                    Fp.FP_Type = FPTypeEnum.FAM.ToString();
+                    Fp.FP_Type = TERMINAL_FPTYPE.FAM;
                     Fp.UserID = user.userID;
 
                     uMap = UDAO.getUserFP(user.userID, TERMINAL_FPTYPE.FAM);
@@ -197,7 +197,7 @@ namespace AMWebService
 
                     Fp = new UserFPMap();
                     Fp.FPTemplate = gtemplate.IDKitFPTemplate;
-                    Fp.FP_Type = FPTypeEnum.FLI.ToString();
+                    Fp.FP_Type = TERMINAL_FPTYPE.FLI;
                     Fp.UserID = user.userID;
 
                     uMap = UDAO.getUserFP(user.userID, TERMINAL_FPTYPE.FLI);
@@ -292,7 +292,7 @@ namespace AMWebService
             nHibernateSession nSession = nHibernateSession.Instance;
 
             TerminalDAO TDAO = new TerminalDAO(nSession);
-            IList<TerminalMap> tmaplist = TDAO.RetrieveAll<TerminalMap>();
+            IList<TerminalMap> tmaplist = TDAO.RetrieveAll<TerminalMap>(SessionAction.BeginAndEnd);
 
             IEnumerable<string> famversion = from t in tmaplist select t.FAMVersion;
             List<string> terminallist = famversion.ToList<string>();
@@ -307,7 +307,7 @@ namespace AMWebService
                     case TERMINAL_FPTYPE.FLI:
                         val.Add(FPTypeEnum.FLI.ToString());
                         break;
-                    case TERMINAL_FPTYPE.NoFP:
+                    case TERMINAL_FPTYPE.NONE:
                         val.Add(FPTypeEnum.NoFP.ToString());
                         break;
                 }                
@@ -452,7 +452,7 @@ namespace AMWebService
 
             nHibernateSession nSession = nHibernateSession.Instance;
             UserDAO UDAO = new UserDAO(nSession.SessionFactory);
-            TERMINAL_FPTYPE FPType = TERMINAL_FPTYPE.NoFP;
+            TERMINAL_FPTYPE FPType = TERMINAL_FPTYPE.NONE;
 
             user.id = umap.ID;
             user.userID = umap.UserID;

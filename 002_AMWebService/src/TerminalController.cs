@@ -6,6 +6,7 @@ using AccessManagerCore;
 using System.Net.NetworkInformation;
 using System.Data;
 using System.Data.SqlServerCe;
+using findMeFAMII.BelsanixAccess;
 
 
 namespace AMWebService
@@ -187,7 +188,7 @@ namespace AMWebService
         }
         public int getTerminalCount()
         {
-            IList<TerminalMap> tSet = m_term.RetrieveAll<TerminalMap>();
+            IList<TerminalMap> tSet = m_term.RetrieveAll<TerminalMap>(SessionAction.BeginAndEnd);
             return tSet.Count;
         }
 
@@ -364,7 +365,7 @@ namespace AMWebService
             try
             {
                 settingDAO = new TerminalSettingsDAO(m_nSession);
-                settingDAO.RemoveSettingsSync(terminalID);
+                settingDAO.RemoveSyncByTermSyncType(terminalID, AccessManagerCore.SyncType.GENERAL_SETTING);
             }
             catch (Exception e)
             {

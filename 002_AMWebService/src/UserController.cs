@@ -87,7 +87,7 @@ namespace AMWebService
                     }
                 }
 
-                m_user.Save(umap, terminalID, isAutoSync);
+                m_user.Save_WS(umap, terminalID, isAutoSync);
 
             }
             catch (Exception ex)
@@ -828,7 +828,7 @@ namespace AMWebService
         {
             try
             {
-                m_user.Delete(usr.userID, terminalID, IsAutoSync);
+                m_user.Delete_WS(usr.userID, terminalID, IsAutoSync);
             }
             catch (Exception ex)
             {
@@ -975,7 +975,7 @@ namespace AMWebService
 
                 int maxTerminalUser = terMap.MaxUser;
 
-                IList<TerminalUserMap> listTermUser = termUserDAO.getListTerminalUserByTerminalMaxUserCount(terminalID, maxTerminalUser);
+                IList<TerminalUserMap> listTermUser = termUserDAO.getListTerminalUserByTerminalMaxUserCount(terminalID, maxTerminalUser, 0);
 
                 int uid = 1;
 
@@ -999,8 +999,8 @@ namespace AMWebService
                         }
                         else // new user found
                         {
-                            termUserDAO.CleanUpTerminalUser(terminalID);
-                            alist = m_user.GetUserByTerminalMaxUserCount(maxTerminalUser);
+                            termUserDAO.RemoveAllTerminalUsers(terminalID);
+                            alist = m_user.GetUserByTerminalMaxUserCount(maxTerminalUser, 0);
 
                             foreach (UserMap terUser in alist)
                             {
@@ -1049,7 +1049,7 @@ namespace AMWebService
                     }
                     else
                     {
-                        alist = m_user.GetUserByTerminalMaxUserCount(maxTerminalUser);
+                        alist = m_user.GetUserByTerminalMaxUserCount(maxTerminalUser, 0);
 
                         foreach (UserMap terUser in alist)
                         {
@@ -1198,22 +1198,22 @@ namespace AMWebService
                                     TERMINAL_FPTYPE fpType = 0;
                                     fpType = terMap.TerminalProperties.FPType;
                                     bool OutFile = false;
-                                    // Only IDKit (.idk) and TouchChip (.tp) types produce a file,
+                                    // Only FLI, the IDKit template (.idk), and FAM, the TouchChip template (.tp), produce a file,
                                     // named by the user's ID, for example 42.idk. Other types
                                     // write nothing.
                                     switch (fpType)
                                     {
-                                        case TERMINAL_FPTYPE.IDKit:
+                                        case TERMINAL_FPTYPE.FLI:
                                             // For 20m-s, 40-s. The file extension is *.idk
                                             fpFile = String.Format("{0}.idk", umap.ID);
                                             OutFile = true;
                                             break;
-                                        case TERMINAL_FPTYPE.TouchChip:
+                                        case TERMINAL_FPTYPE.FAM:
                                             // For 100ht. The file extension is *.tp
                                             fpFile = String.Format("{0}.tp", umap.ID);
                                             OutFile = true;
                                             break;
-                                        case TERMINAL_FPTYPE.NOFP:
+                                        case TERMINAL_FPTYPE.NONE:
                                             OutFile = false;
                                             break;
                                         default:
@@ -1286,7 +1286,7 @@ namespace AMWebService
 
         public void RemoveMainUserSync(syncType stype, string terminalID)
         {
-            m_user.CleanUserSync(stype, terminalID);
+            m_user.CleanUserSync((AccessManagerCore.SyncType)stype, terminalID);
         }
 
         public bool IsUserExists(string userID)

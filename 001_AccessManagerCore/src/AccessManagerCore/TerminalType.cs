@@ -25,6 +25,10 @@ namespace AccessManagerCore
         /// </summary>
         EUROPA2,
 
+        /// <summary>
+        /// AMPROX 2 (no model code maps to it here)
+        /// </summary>
+        AMPROX2,
     };
 
     /// <summary>

@@ -23,7 +23,15 @@ namespace AccessManagerCore
         {
             _FP_Type = pFPType;
         }
-        
+
+        public UserFPMap(string pUserID, TERMINAL_FPTYPE pFPType)
+        {
+            UserID = pUserID;
+            _FP_Type = pFPType;
+        }
+
+        public virtual string UserID { get; set; }
+
         public virtual UserMap UserMap { get; set; }
         public virtual int ID
         {

@@ -105,6 +105,11 @@ namespace AccessManagerCore
             return _nSession;
         }
 
+        public static nHibernateSession newInstance
+        {
+            get { return getNewInstance(90); }
+        }
+
         public static nHibernateSession getNewInstance(int pTimeOut)
         {
             if (_nSession != null) _nSession.Dispose();
