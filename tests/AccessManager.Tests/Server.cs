@@ -30,7 +30,7 @@ namespace AccessManager.Tests
             for (int i = 0; ; i++)
             {
                 try { new WebClient().DownloadString(Url("SystemService") + "?wsdl"); break; }
-                catch (WebException) when (i < 120) { Thread.Sleep(1000); }
+                catch (WebException e) when (i < 60 && (e.Response as HttpWebResponse)?.StatusCode != HttpStatusCode.InternalServerError) { Thread.Sleep(1000); }
             }
         }
 
