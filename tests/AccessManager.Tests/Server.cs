@@ -30,7 +30,11 @@ namespace AccessManager.Tests
             for (int i = 0; ; i++)
             {
                 try { new WebClient().DownloadString(Url("SystemService") + "?wsdl"); break; }
-                catch (WebException e) when (i < 60 && (e.Response as HttpWebResponse)?.StatusCode != HttpStatusCode.InternalServerError) { Thread.Sleep(1000); }
+                catch (WebException e) when (i < 90)
+                {
+                    if (e.Response != null) Console.Error.WriteLine(new StreamReader(e.Response.GetResponseStream()).ReadToEnd());
+                    Thread.Sleep(1000);
+                }
             }
         }
 
