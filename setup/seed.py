@@ -28,6 +28,7 @@ with db.cursor() as cur:
                  int(env.get("AM_PORT", "8080")), "/AgentService.asmx", env["AM_SERVER_IP"]))
     cur.execute("INSERT INTO access_department (DepartmentID, DepartmentName, DepartmentDesc) VALUES (0, %s, %s)",
                 ("Default", "Default"))
+    cur.execute("INSERT INTO access_group (GroupID, GroupName, DepartmentID) VALUES (0, %s, 0)", ("Default",))
 db.close()
 
 if os.path.exists(control_file):

@@ -74,7 +74,8 @@ namespace AccessManagerCore
             string[] filenames = Directory.GetFiles(sourceDirectory);
             foreach (string filename in filenames)
             {
-                TarEntry tarEntry = TarEntry.CreateEntryFromFile(filename);
+                // Names such as ".\T1/dbdump.sql" (backslash paths on Mono) go into the tar as "T1/dbdump.sql".
+                TarEntry tarEntry = TarEntry.CreateEntryFromFile(filename.Replace('\\', '/'));
 
                 tarArchive.WriteEntry(tarEntry, true);
             }
