@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using System.Xml.Linq;
+using AccessManagerCore;
+using Xunit;
+
+namespace AccessManager.Tests
+{
+    [Collection("db")]
+    public class UserJobs
+    {
+        static string Call(string method, params object[] args) => Soap.Result("AccessService", Soap.Access, method, args);
+        static XElement Id(string id) => Soap.Arg("terminalID", id);
+        static readonly byte[] Template = { 1, 2, 3, 250, 0, 7 };
+
+        static XElement User(int id, string userID, byte[] fingerprint = null) => new XElement(Soap.Access + "User",
+            new XElement("id", id), new XElement("userID", userID), new XElement("firstName", "First " + id),
+            new XElement("lastName", "Last"), new XElement("password", "1234"), new XElement("cardsn", "C" + id),
+            new XElement("status", new XElement("active", true), new XElement("smartCard", true), new XElement("fingerprint", fingerprint != null),
+                new XElement("password", true), new XElement("autoMatch", false)),
+            new XElement("adminLevel", "USERADMIN"), new XElement("fingerprintSecurityLevel", "NORMAL"), new XElement("fpgroupid", 0),
+            new XElement("groupID", 0), new XElement("departmentID", 0), new XElement("message", "hello"),
+            new XElement("expirydate", "1970-01-01T00:00:00"),
+            fingerprint == null ? null : new XElement("fingerprints", new XElement("image", Convert.ToBase64String(fingerprint))));
+
+        static XElement[] Users(string terminal, string sync) =>
+            Soap.Call("AccessService", Soap.Access, "getUsers", Id(terminal), Soap.Arg("lastsync", sync))
+                .Elements().SelectMany(r => r.Elements()).ToArray();
+
+        [Fact]
+        public void UsersSentByOneTerminalReachTheOther()
+        {
+            Terminals.Register("T-u1");
+            Terminals.Register("T-u2");
+            Assert.Equal("OK", Call("sendUsers", Id("T-u1"), Soap.Arg("lastsync", "USER-ADD"),
+                Soap.Arg("users", new object[] { User(501, "U501", Template), User(502, "U502") })));
+
+            Assert.Equal("USER-ADD", Call("synchronize", Id("T-u2")));
+            XElement[] users = Users("T-u2", "USER-ADD");
+            XElement u501 = users.Single(u => u.Child("userID").Value == "U501");
+            Assert.Equal("First 501", u501.Child("firstName").Value);
+            Assert.Equal("USERADMIN", u501.Child("adminLevel").Value);
+            Assert.Equal(Template, Convert.FromBase64String(u501.Child("fingerprints").Child("image").Value).Take(Template.Length));
+            Assert.Contains(users, u => u.Child("userID").Value == "U502");
+            Assert.DoesNotContain(Users("T-u1", "USER-ADD"), u => u.Child("userID").Value == "U501");
+        }
+
+        [Fact]
+        public void DeletedUserIsQueuedForTheOtherTerminal()
+        {
+            Terminals.Register("T-d1");
+            Terminals.Register("T-d2");
+            Call("sendUsers", Id("T-d1"), Soap.Arg("lastsync", "USER-ADD"), Soap.Arg("users", User(601, "U601")));
+            Assert.Contains(Users("T-d2", "USER-ADD"), u => u.Child("userID").Value == "U601");
+            Assert.Equal("OK", Call("sendUsers", Id("T-d1"), Soap.Arg("lastsync", "USER-DELETE"), Soap.Arg("users", User(601, "U601"))));
+            Assert.Equal("U601", Call("getDeleteUser", Id("T-d2")));
+            Assert.Equal("", Call("getDeleteUser", Id("T-d1")));
+            Assert.Null(new UserDAO(nHibernateSession.Instance.SessionFactory).getUser("U601"));
+        }
+
+        [Fact]
+        public void UsersWithoutIdOrWithUnknownDepartmentTakeTheCodesPath()
+        {
+            Terminals.Register("T-e1");
+            var blank = User(801, "");
+            var unknownDept = User(802, "U802");
+            unknownDept.Element("departmentID").Value = "999";
+            Assert.Equal("OK", Call("sendUsers", Id("T-e1"), Soap.Arg("lastsync", "USER-ADD"), Soap.Arg("users", new object[] { blank, unknownDept })));
+            var dao = new UserDAO(nHibernateSession.Instance.SessionFactory);
+            // No check stops either: the first is stored with an empty user ID, the second keeps its link to department 999.
+            Assert.Equal("", dao.RetrieveAll().Single(u => u.ID == 801).UserID);
+            Assert.Equal(new[] { 999 }, dao.getUser("U802").UserDeptMap.Select(d => d.DeptID));
+        }
+
+        [Fact]
+        public void NewUserIdsFollowTheLastRid()
+        {
+            Terminals.Register("T-rid");
+            Call("sendUsers", Id("T-rid"), Soap.Arg("lastsync", "USER-ADD"), Soap.Arg("users", User(701, "U701")));
+            Assert.Equal("-2", Call("getID", Id("T-rid"), Soap.Arg("userid", "U701")));
+            Assert.Equal("OK", Call("sendLastRID", Id("T-rid"), Soap.Arg("lastid", 800)));
+            Assert.Equal("801", Call("getID", Id("T-rid"), Soap.Arg("userid", "U-new")));
+        }
+    }
+}
