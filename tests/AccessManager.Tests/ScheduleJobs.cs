@@ -74,5 +74,54 @@ namespace AccessManager.Tests
             Assert.Equal("F3", sent.Child("triggerType").Value);
             Assert.Equal(AllDay, sent.Elements().Where(e => e.Name.LocalName == "timeSpec").ElementAt((int)Weekday.MONDAY).Child("timePattern").Value);
         }
+
+        [Fact]
+        public void HolidaysGoFromOneTerminalToTheOther()
+        {
+            Terminals.Register("T-hol1");
+            Terminals.Register("T-hol2");
+            Assert.Equal("OK", Call("sendHolidaySchedule", Id("T-hol1"), Sync("HOLIDAYS-ADD"), Soap.Arg("holidays",
+                Item("Holiday", F("id", 61), F("day", 25), F("month", 12), F("year", 2026), F("description", "Christmas")))));
+            XElement christmas = Get("getHolidaySchedule", "T-hol2", "HOLIDAYS-ADD").Single(h => h.Child("description").Value == "Christmas");
+            Assert.Equal(new[] { "25", "12", "2026" }, new[] { "day", "month", "year" }.Select(f => christmas.Child(f).Value));
+
+            var dao = new HolidayDAO(Factory);
+            dao.Delete(dao.getHolidays().Single(h => h.descriptions == "Christmas"), "T-hol1");
+            Assert.Equal(christmas.Child("id").Value, Call("getDeleteHoliday", Id("T-hol2")));
+        }
+
+        [Fact]
+        public void BellSchedulesAreStoredAndServerChangesAreQueued()
+        {
+            Terminals.Register("T-bell");
+            Assert.Equal("OK", Call("sendBellSchedule", Id("T-bell"), Sync("BELLSCHEDULE-ADD"), Soap.Arg("bellschedule",
+                Item("BellSchedule", F("scheduleID", 71), F("iday", 2), F("itime", 540), F("iduration", 5), F("onbell", true), F("onbuzzer", false)))));
+            var dao = new BellScheduleDAO(Factory);
+            Assert.Equal(5, dao.RetrieveAll().Single(b => b.Time == 540).Duration);
+
+            new BellScheduleDAO(Factory).SaveOrUpdate(new BellScheduleMap { TerminalID = "T-bell", Day = 3, Time = 600, Duration = 10, Bell = false, Buzzer = true }, "T-bell");
+            XElement bell = Get("getBellSchedule", "T-bell", "BELLSCHEDULE-ADD").Single();
+            Assert.Equal(new[] { "3", "600", "10", "false", "true" }, new[] { "iday", "itime", "iduration", "onbell", "onbuzzer" }.Select(f => bell.Child(f).Value));
+
+            new BellScheduleDAO(Factory).Delete(int.Parse(bell.Child("scheduleID").Value), "T-bell");
+            Assert.Equal(bell.Child("scheduleID").Value, Call("getDeleteBellSchedule", Id("T-bell")));
+        }
+
+        [Fact]
+        public void DoorSchedulesStartWithTheDefaultAndTakeTheTerminalsChanges()
+        {
+            Terminals.Register("T-door");
+            var dao = new DoorScheduleDAO(Factory);
+            Assert.Equal(384, dao.getTerminalDoorSchedule("T-door").Count(d => d.DoorStatus == "0"));
+            Assert.Equal("", Call("sendDoorOpenSchedule", Id("T-door"), Sync("DOORSCHEDULE-UPDATE"), Soap.Arg("dooropenschedule",
+                Item("DoorSchedule", F("timesession", 3), F("doorstatus", "1")))));
+            Assert.Equal("66", new DoorScheduleDAO(Factory).getTerminalDoorSchedule("T-door").Single(d => d.TimeSession == 3).DoorStatus);
+
+            new DoorScheduleDAO(Factory).Update(new DoorScheduleMap { TerminalID = "T-door", TimeSession = 4, DoorStatus = "0" }, "T-door", true);
+            XElement[] week = Get("getDoorOpenSchedule", "T-door", "DOORSCHEDULE-UPDATE");
+            Assert.Equal(384, week.Length); // a pending update sends the terminal's whole schedule
+            Assert.Equal("66", week.Single(d => d.Child("timesession").Value == "3").Child("doorstatus").Value);
+            Assert.Empty(Get("getDoorOpenSchedule", "T-door", "DOORSCHEDULE-UPDATE"));
+        }
     }
 }

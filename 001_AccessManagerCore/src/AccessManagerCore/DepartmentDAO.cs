@@ -108,10 +108,8 @@ namespace AccessManagerCore
                                 {
                                     for (int i = 0; i <= ALLSync_U.Count - 1; i++)
                                     {
-                                        // RemoveDepartmentSync opens and commits its own
-                                        // transaction on m_Session. Here that session is also the
-                                        // one the caller's transaction is running on.
-                                        RemoveDepartmentSync(ALLSync_U[i].ID);
+                                        // Removed inside the caller's transaction on session.
+                                        _RemoveDepartmentSync(session, ALLSync_U[i].ID);
                                     }
                                 }
 
@@ -120,7 +118,7 @@ namespace AccessManagerCore
                                 {
                                     for (int i = 0; i <= ALLSync_N.Count - 1; i++)
                                     {
-                                        RemoveDepartmentSync(ALLSync_N[i].ID);
+                                        _RemoveDepartmentSync(session, ALLSync_N[i].ID);
                                     }
                                 }
                                 else
@@ -823,13 +821,7 @@ namespace AccessManagerCore
                 {
                     try
                     {
-                        string hql = string.Format("delete from DepartmentSyncMap WHERE ID = {0}", sync_id);
-                        NHibernate.IQuery pTergetList = session.CreateQuery(hql);
-                        pTergetList.ExecuteUpdate();
-
-                        hql = string.Format("delete from TerminalSyncMap WHERE ID = {0}", sync_id);
-                        pTergetList = session.CreateQuery(hql);
-                        pTergetList.ExecuteUpdate();
+                        _RemoveDepartmentSync(session, sync_id);
 
                         session.Transaction.Commit();
                     }
@@ -845,6 +837,17 @@ namespace AccessManagerCore
                 BaseDAO.Log.Error("DepartmentDAO RemoveDepartmentSync() ERROR:" + ex.ToString());
                 throw ex;
             }
+        }
+
+        private void _RemoveDepartmentSync(ISession session, int sync_id)
+        {
+            string hql = string.Format("delete from DepartmentSyncMap WHERE ID = {0}", sync_id);
+            NHibernate.IQuery pTergetList = session.CreateQuery(hql);
+            pTergetList.ExecuteUpdate();
+
+            hql = string.Format("delete from TerminalSyncMap WHERE ID = {0}", sync_id);
+            pTergetList = session.CreateQuery(hql);
+            pTergetList.ExecuteUpdate();
         }
 
         /// <summary>

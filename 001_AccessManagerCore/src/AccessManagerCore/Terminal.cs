@@ -815,6 +815,17 @@ namespace AccessManagerCore
             }
         }
 
+        // A terminal's door schedule row is identified by the terminal and the time session.
+        public override bool Equals(object obj)
+        {
+            DoorScheduleMap other = obj as DoorScheduleMap;
+            return other != null && other.TerminalID == TerminalID && other.TimeSession == TimeSession;
+        }
+
+        public override int GetHashCode()
+        {
+            return (TerminalID ?? "").GetHashCode() ^ TimeSession;
+        }
     }
 
     public class DoorScheduleSyncMap

@@ -105,11 +105,10 @@ create table access_department_sync (
     );
 
 create table access_door_schedule (
-        ID INTEGER NOT NULL AUTO_INCREMENT,
-       TerminalID VARCHAR(255),
-       TimeSession INTEGER,
+        TerminalID VARCHAR(255) not null,
+       TimeSession INTEGER not null,
        DoorStatus VARCHAR(255),
-       primary key (ID)
+       primary key (TerminalID, TimeSession)
     );
 
 create table access_door_schedule_sync (
