@@ -69,6 +69,8 @@ namespace AccessManager.Tests
     public static class Soap
     {
         public static readonly XNamespace Access = "http://belsanix.com/", System = "http://BelsaNix.com/";
+        /// <summary>AgentService's calls follow the IBelsaNixAgent binding: this namespace, an empty SOAPAction.</summary>
+        public static readonly XNamespace Agent = "http://www.dalravik.com/BelsaNixAgent.xsd";
         static readonly XNamespace Env = "http://schemas.xmlsoap.org/soap/envelope/";
 
         /// <summary>Posts the call and returns the element of its response; a SOAP fault throws.</summary>
@@ -77,7 +79,7 @@ namespace AccessManager.Tests
             var envelope = new XDocument(new XElement(Env + "Envelope", new XElement(Env + "Body", new XElement(ns + method, args))));
             var web = new WebClient();
             web.Headers["Content-Type"] = "text/xml; charset=utf-8";
-            web.Headers["SOAPAction"] = "\"" + ns + method + "\"";
+            web.Headers["SOAPAction"] = ns == Agent ? "\"\"" : "\"" + ns + method + "\"";
             string reply;
             try { reply = web.UploadString(ServerFixture.Url(service), envelope.ToString()); }
             catch (WebException e) when (e.Response != null)
@@ -89,7 +91,7 @@ namespace AccessManager.Tests
         }
 
         public static string Result(string service, XNamespace ns, string method, params object[] args)
-            => Call(service, ns, method, args).Element(ns + (method + "Result")).Value;
+            => Call(service, ns, method, args).Elements().First().Value;
 
         public static XElement Arg(string name, object value) => new XElement(Access + name, value);
     }
