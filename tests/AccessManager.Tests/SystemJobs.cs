@@ -66,7 +66,7 @@ namespace AccessManager.Tests
             new UserDAO(nHibernateSession.Instance.SessionFactory).Save(new UserMap { ID = 9501, UserID = "LIST-9501", Active = true }, false);
             Assert.Contains(Soap.Call("SystemService", S, "GetDepartments", Account()).Descendants(), e => e.Name.LocalName == "departmentName" && e.Value == "Default");
             Assert.Contains(Soap.Call("SystemService", S, "GetUsers", Account()).Descendants(), e => e.Name.LocalName == "userID" && e.Value == "LIST-9501");
-            Assert.NotEmpty(Soap.Call("SystemService", S, "GetSystemFPType", Account()).Descendants().Where(e => e.Value == "FAM"));
+            Assert.Contains(Soap.Call("SystemService", S, "GetSystemFPType", Account()).Descendants(), e => e.Value == "FAM");
             Assert.Throws<SoapFault>(() => Soap.Call("SystemService", S, "GetDepartments", Account("wrong")));
             Assert.Throws<SoapFault>(() => Soap.Call("SystemService", S, "GetUsers", Account("wrong")));
         }

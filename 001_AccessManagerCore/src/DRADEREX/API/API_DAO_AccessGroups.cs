@@ -95,39 +95,13 @@ namespace DRADEREX.API
                     grpdao.Update(targetGroupMap, "");
  
                     // With ReplaceRights set, every existing right of the group is removed first,
-                    // so the loop below always inserts new rows.
+                    // so AddUpdateAccessRights below always inserts new rows.
                     if (pGrp.ReplaceRights)
                     {
                         grpdao.DeleteAccessRightsByGroupID(pGrp.GroupID);
                     }
 
-                    foreach (AccessRight r in pGrp.GroupAccessRights)
-                    {
-                        // Existing rows are looked up by group, access ID and terminal; none found
-                        // means the right is added, otherwise each row is updated in place.
-                        IList<AccessManagerCore.GroupRightsMap> existingRight = grpdao.getGroupRights(r.GroupID, r.AccessID, r.TerminalID);
-                        if (existingRight.Count == 0)
-                        {
-                            grpdao.SaveAccessRights(r.newGroupRightsMap(), r.TerminalID);
-                        }
-                        else
-                        {
-                            for (int i = 0; i < existingRight.Count; i++)
-                            {
-                                AccessManagerCore.GroupRightsMap newMap = new AccessManagerCore.GroupRightsMap();
-                                // WeekDay is parsed case-insensitively into DAY_OF_WEEK; a value
-                                // that is not a member name throws and stops the update.
-                                DAY_OF_WEEK dow = (DAY_OF_WEEK)Enum.Parse(typeof(DAY_OF_WEEK), existingRight[i].WeekDay, true);
-                                newMap = r.newGroupRightsMap(dow);
-                                // Only time pattern and quick access are changed; the keys of the
-                                // existing row stay as stored.
-                                existingRight[i].TimePattern = newMap.TimePattern;
-                                existingRight[i].QuickAccess = newMap.QuickAccess;
-                            }
-
-                            grpdao.UpdateAccessRights(existingRight.ToArray(), r.TerminalID);
-                        }
-                    }
+                    AddUpdateAccessRights(pGrp.GroupAccessRights.ToList());
                     resultMsg += String.Format("Group {0} updated",pGrp.GroupID) + Environment.NewLine;
                 
 
@@ -182,20 +156,61 @@ namespace DRADEREX.API
         #endregion  
         #region Access Rights
 
+        /// <summary>
+        /// Adds each right that its group, access ID and terminal do not name yet, and updates the
+        /// time patterns and quick access of one that exists.
+        /// </summary>
         public SvcRepsonse AddUpdateAccessRights(List<AccessRight> pRightsList)
         {
             SvcRepsonse svcResponse = new SvcRepsonse();
             String resultMsg = "";
+            AccessManagerCore.GroupDAO grpdao = new AccessManagerCore.GroupDAO(AccessManagerCore.nHibernateSession.Instance);
+            foreach (AccessRight r in pRightsList)
+            {
+                // Existing rows are looked up by group, access ID and terminal; none found
+                // means the right is added, otherwise each row is updated in place.
+                IList<AccessManagerCore.GroupRightsMap> existingRight = grpdao.getGroupRights(r.GroupID, r.AccessID, r.TerminalID);
+                if (existingRight.Count == 0)
+                {
+                    grpdao.SaveAccessRights(r.newGroupRightsMap(), r.TerminalID);
+                }
+                else
+                {
+                    for (int i = 0; i < existingRight.Count; i++)
+                    {
+                        AccessManagerCore.GroupRightsMap newMap = new AccessManagerCore.GroupRightsMap();
+                        // WeekDay is parsed case-insensitively into DAY_OF_WEEK; a value
+                        // that is not a member name throws and stops the update.
+                        DAY_OF_WEEK dow = (DAY_OF_WEEK)Enum.Parse(typeof(DAY_OF_WEEK), existingRight[i].WeekDay, true);
+                        newMap = r.newGroupRightsMap(dow);
+                        // Only time pattern and quick access are changed; the keys of the
+                        // existing row stay as stored.
+                        existingRight[i].TimePattern = newMap.TimePattern;
+                        existingRight[i].QuickAccess = newMap.QuickAccess;
+                    }
+
+                    grpdao.UpdateAccessRights(existingRight.ToArray(), r.TerminalID);
+                }
+                resultMsg += String.Format("Access right {0} of group {1} saved", r.AccessID, r.GroupID) + Environment.NewLine;
+            }
 
             svcResponse.Message = resultMsg;
             return svcResponse;
         }
 
+        /// <summary>
+        /// Deletes the rows of each right, found by its group, access ID and terminal.
+        /// </summary>
         public SvcRepsonse DeleteAccessRights(List<AccessRight> pRightsList)
         {
             SvcRepsonse svcResponse = new SvcRepsonse();
             String resultMsg = "";
-
+            AccessManagerCore.GroupDAO grpdao = new AccessManagerCore.GroupDAO(AccessManagerCore.nHibernateSession.Instance);
+            foreach (AccessRight r in pRightsList)
+            {
+                grpdao.DeleteAccessRightsByID(r.GroupID, r.AccessID, r.TerminalID);
+                resultMsg += String.Format("Access right {0} of group {1} deleted", r.AccessID, r.GroupID) + Environment.NewLine;
+            }
 
             svcResponse.Message = resultMsg;
             return svcResponse;

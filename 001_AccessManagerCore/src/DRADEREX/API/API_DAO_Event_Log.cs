@@ -253,16 +253,17 @@ namespace DRADEREX.API
             tCriteria.EndTime = _EndTime;
 
             // A page size of zero or below falls back to 100, and a page index of zero or below
-            // falls back to 1.
+            // falls back to 1. The page index counts pages from 1; the core criteria take the
+            // number of rows to skip, so page 1 starts at the first log.
             if (_pageSize <= 0)
                 tCriteria.pageSize = 100;//default
             else
                 tCriteria.pageSize = _pageSize;
 
             if (_pageIndex <= 0)
-                tCriteria.pageIndex = 1;//default
+                tCriteria.pageIndex = 0;//default
             else
-                tCriteria.pageIndex = pageIndex;
+                tCriteria.pageIndex = (pageIndex - 1) * tCriteria.pageSize;
 
             // LogID 0 or below is treated as no log filter.
             if(_logID>0)

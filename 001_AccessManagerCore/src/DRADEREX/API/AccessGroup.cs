@@ -107,6 +107,7 @@ namespace DRADEREX.API
             // The department looked up is attached to the returned map.
             GroupMap gmap = new GroupMap();
             DepartmentDAO ddao = new DepartmentDAO(nHibernateSession.Instance);
+            gmap.GroupID = _GroupID;
             gmap.GroupName = _GroupName;
             // department rights - use default dept if not found
             gmap.DepartmentMap = ddao.getDepartment(_deptID);

@@ -362,13 +362,14 @@ namespace DRADEREX.API
         }
 
         /// <summary>
-        /// ID, AccessID and WeekDay are not set here, so callers must fill in at least WeekDay
-        /// before the row can be matched back by day.
+        /// One row of this right for the given day. ID is not set here: the database assigns it.
         /// </summary>
         private GroupRightsMap _generateGroupRightsMap(DAY_OF_WEEK pWeekDay)
         {
             GroupRightsMap grMap = new GroupRightsMap();
             grMap.GroupID = _GroupID; ;
+            grMap.AccessID = _AccessID;
+            grMap.WeekDay = pWeekDay.ToString();
             grMap.AccessRightName = _AccessRightName;
             grMap.QuickAccess = _QuickAccess;
             grMap.TerminalSN = _TerminalID;
