@@ -16,7 +16,7 @@ namespace AccessManager.Tests
         static Employee Emp(string id, string first, int dept) => new Employee
         {
             UserID = id, FirstName = first, LastName = "Api", Active = true, UpdateStatus = UPDATE_TYPE.ADD,
-            DepartmentIDList = new List<int> { dept }, GroupIDList = new List<int>(), ExpiryDate = new DateTime(1970, 1, 1),
+            DepartmentIDList = new List<int> { dept }, GroupIDList = new List<int> { 0 }, ExpiryDate = new DateTime(1970, 1, 1),
         };
 
         [Fact]
@@ -33,6 +33,7 @@ namespace AccessManager.Tests
 
             var inDept = new getEmployeeCriteria { departmentIDField = 77, hasDepartmentIDField = true, pageSize = 10, pageIndex = 0 };
             Assert.Equal(new[] { "Ann", "Bobby" }, api.getEmployees(inDept).Select(e => e.FirstName).OrderBy(n => n));
+            Assert.All(api.getEmployees(inDept), e => Assert.Equal(new[] { 0 }, e.GroupIDList));
             inDept.pageSize = 1;
             Assert.Single(api.getEmployees(inDept));
             var unfiltered = new getEmployeeCriteria { departmentIDField = 77, pageSize = 100, pageIndex = 0 };

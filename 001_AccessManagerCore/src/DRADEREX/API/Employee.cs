@@ -288,7 +288,7 @@ namespace DRADEREX.API
             }
             foreach (UserGroupMap gm in pUser.UserGroupMap)
             {
-                _GroupIDList.Add(gm.ID);
+                _GroupIDList.Add(gm.GroupID);
             }
 
 
