@@ -34,6 +34,7 @@ namespace AccessManager.Tests
             var log = new XElement("unencryptedLog", new XElement("logID", 1), new XElement("userID", "A1"),
                 new XElement("timestamp", "2026-03-01T08:30:00Z"), new XElement("trigger", "OUT"), new XElement("terminalSN", "T-log"), new XElement("sender", "10"));
             Assert.Equal("OK", Call("log", new XElement("magic", Magic), log));
+            Assert.Throws<SoapFault>(() => Call("log", new XElement("magic", "not-the-magic"), log));
             EventLogsMap stored = Stored("T-log").Single();
             Assert.Equal(new object[] { "A1", "OUT", new DateTime(2026, 3, 1, 8, 30, 0) }, new object[] { stored.UserID, stored.EventID, stored.TimeStamps });
         }

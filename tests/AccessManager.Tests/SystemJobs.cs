@@ -38,6 +38,7 @@ namespace AccessManager.Tests
                 // The key is the literal the code compares against.
                 Assert.Equal("YES", Call("SetMaintenance", new XElement(S + "sessionID", "MAINTENANCE_KEY_PLACEHOLDER"), new XElement(S + "flag", true)));
                 Assert.Equal("NONE", Soap.Result("AccessService", Soap.Access, "synchronize", Soap.Arg("terminalID", "T-mnt")));
+                Assert.Throws<SoapFault>(() => Soap.Call("AccessService", Soap.Access, "sendLastRID", Soap.Arg("terminalID", "T-mnt"), Soap.Arg("lastid", 5)));
             }
             finally
             {
