@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml.Linq;
 using AccessManagerCore;
 using Xunit;
+using static AccessManager.Tests.Terminals;
 
 namespace AccessManager.Tests
 {
@@ -10,15 +11,9 @@ namespace AccessManager.Tests
     [Collection("db")]
     public class ScheduleJobs
     {
-        static string Call(string method, params object[] args) => Soap.Result("AccessService", Soap.Access, method, args);
-        static XElement Id(string id) => Soap.Arg("terminalID", id);
-        static XElement Sync(string sync) => Soap.Arg("lastsync", sync);
         static XElement Item(string type, params object[] fields) => new XElement(Soap.Access + type, fields.Cast<object[]>().Select(f => new XElement((string)f[0], f[1])));
         static object[] F(string name, object value) => new[] { name, value };
         static readonly string AllDay = new string('1', 48), Mornings = new string('1', 16) + new string('0', 32);
-
-        static XElement[] Get(string method, string terminal, string sync) =>
-            Soap.Call("AccessService", Soap.Access, method, Id(terminal), Sync(sync)).Elements().SelectMany(r => r.Elements()).ToArray();
 
         static XElement[] TimeSpecs(string pattern) =>
             Enum.GetNames(typeof(Weekday)).Select(d => new XElement("timeSpec", new XElement("weekday", d), new XElement("timePattern", pattern))).ToArray();

@@ -6,14 +6,13 @@ using System.Xml.Linq;
 using AccessManagerCore;
 using ICSharpCode.SharpZipLib.Tar;
 using Xunit;
+using static AccessManager.Tests.Terminals;
 
 namespace AccessManager.Tests
 {
     [Collection("db")]
     public class TerminalJobs
     {
-        static string Call(string method, params object[] args) => Soap.Result("AccessService", Soap.Access, method, args);
-        static XElement Id(string id) => Soap.Arg("terminalID", id);
 
         [Fact]
         public void RegisterDeviceAnswersErrorConfigWithoutLicence()

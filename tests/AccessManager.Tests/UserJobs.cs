@@ -3,14 +3,13 @@ using System.Linq;
 using System.Xml.Linq;
 using AccessManagerCore;
 using Xunit;
+using static AccessManager.Tests.Terminals;
 
 namespace AccessManager.Tests
 {
     [Collection("db")]
     public class UserJobs
     {
-        static string Call(string method, params object[] args) => Soap.Result("AccessService", Soap.Access, method, args);
-        static XElement Id(string id) => Soap.Arg("terminalID", id);
         static readonly byte[] Template = { 1, 2, 3, 250, 0, 7 };
 
         static XElement User(int id, string userID, byte[] fingerprint = null) => new XElement(Soap.Access + "User",
@@ -23,10 +22,6 @@ namespace AccessManager.Tests
             new XElement("expirydate", "1970-01-01T00:00:00"),
             fingerprint == null ? null : new XElement("fingerprints", new XElement("image", Convert.ToBase64String(fingerprint))));
 
-        static XElement[] Users(string terminal, string sync) =>
-            Soap.Call("AccessService", Soap.Access, "getUsers", Id(terminal), Soap.Arg("lastsync", sync))
-                .Elements().SelectMany(r => r.Elements()).ToArray();
-
         [Fact]
         public void UsersSentByOneTerminalReachTheOther()
         {
@@ -36,13 +31,13 @@ namespace AccessManager.Tests
                 Soap.Arg("users", new object[] { User(501, "U501", Template), User(502, "U502") })));
 
             Assert.Equal("USER-ADD", Call("synchronize", Id("T-u2")));
-            XElement[] users = Users("T-u2", "USER-ADD");
+            XElement[] users = Get("getUsers", "T-u2", "USER-ADD");
             XElement u501 = users.Single(u => u.Child("userID").Value == "U501");
             Assert.Equal("First 501", u501.Child("firstName").Value);
             Assert.Equal("USERADMIN", u501.Child("adminLevel").Value);
             Assert.Equal(Template, Convert.FromBase64String(u501.Child("fingerprints").Child("image").Value).Take(Template.Length));
             Assert.Contains(users, u => u.Child("userID").Value == "U502");
-            Assert.DoesNotContain(Users("T-u1", "USER-ADD"), u => u.Child("userID").Value == "U501");
+            Assert.DoesNotContain(Get("getUsers", "T-u1", "USER-ADD"), u => u.Child("userID").Value == "U501");
         }
 
         [Fact]
@@ -51,7 +46,7 @@ namespace AccessManager.Tests
             Terminals.Register("T-d1");
             Terminals.Register("T-d2");
             Call("sendUsers", Id("T-d1"), Soap.Arg("lastsync", "USER-ADD"), Soap.Arg("users", User(601, "U601")));
-            Assert.Contains(Users("T-d2", "USER-ADD"), u => u.Child("userID").Value == "U601");
+            Assert.Contains(Get("getUsers", "T-d2", "USER-ADD"), u => u.Child("userID").Value == "U601");
             Assert.Equal("OK", Call("sendUsers", Id("T-d1"), Soap.Arg("lastsync", "USER-DELETE"), Soap.Arg("users", User(601, "U601"))));
             Assert.Equal("U601", Call("getDeleteUser", Id("T-d2")));
             Assert.Equal("", Call("getDeleteUser", Id("T-d1")));
