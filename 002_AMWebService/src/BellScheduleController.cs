@@ -100,7 +100,7 @@ namespace AMWebService
             if (dsync_list.Count > 0)
             {
                 //remvoe database sync 
-                m_bellsched.RemoveBellScheduleSync(dsync_list[0].BellSchedID);
+                m_bellsched.RemoveBellScheduleSync(dsync_list[0].ID);
                 return dsync_list[0].BellSchedID;
             }
             return -1;

@@ -11,11 +11,11 @@ namespace AccessManager.Tests
     [Collection("db")]
     public class ScheduleJobs
     {
-        static XElement Item(string type, params object[] fields) => new XElement(Soap.Access + type, fields.Cast<object[]>().Select(f => new XElement((string)f[0], f[1])));
-        static object[] F(string name, object value) => new[] { name, value };
+        internal static XElement Item(string type, params object[] fields) => new XElement(Soap.Access + type, fields.Cast<object[]>().Select(f => new XElement((string)f[0], f[1])));
+        internal static object[] F(string name, object value) => new[] { name, value };
         static readonly string AllDay = new string('1', 48), Mornings = new string('1', 16) + new string('0', 32);
 
-        static XElement[] TimeSpecs(string pattern) =>
+        internal static XElement[] TimeSpecs(string pattern) =>
             Enum.GetNames(typeof(Weekday)).Select(d => new XElement("timeSpec", new XElement("weekday", d), new XElement("timePattern", pattern))).ToArray();
 
         static NHibernate.ISessionFactory Factory => nHibernateSession.Instance.SessionFactory;

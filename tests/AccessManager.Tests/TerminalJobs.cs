@@ -61,6 +61,39 @@ namespace AccessManager.Tests
         }
 
         [Fact]
+        public void PollingFetchesEachQueuedItemOnceUntilNone()
+        {
+            foreach (string t in new[] { "T-qa", "T-qb", "T-qc" }) Terminals.Register(t);
+            Drain("T-qa");
+            Drain("T-qc");
+            Call("sendUsers", Id("T-qb"), Sync("USER-ADD"), Soap.Arg("users", new object[] { UserJobs.User(1101, "U1101"), UserJobs.User(1102, "U1102") }));
+            Call("sendDepartments", Id("T-qb"), Sync("DEPARTMENT-ADD"), Soap.Arg("departments", ScheduleJobs.Item("Department",
+                ScheduleJobs.F("departmentID", 111), ScheduleJobs.F("departmentName", "Stores"), ScheduleJobs.F("departmentDescription", "Stores"))));
+            Call("sendGroups", Id("T-qb"), Sync("GROUPS-ADD"), Soap.Arg("groups", ScheduleJobs.Item("Group",
+                ScheduleJobs.F("groupID", 112), ScheduleJobs.F("groupName", "Porters"), ScheduleJobs.F("departmentID", 0))));
+            Call("sendHolidaySchedule", Id("T-qb"), Sync("HOLIDAYS-ADD"), Soap.Arg("holidays", new object[] {
+                ScheduleJobs.Item("Holiday", ScheduleJobs.F("id", 113), ScheduleJobs.F("day", 1), ScheduleJobs.F("month", 1), ScheduleJobs.F("year", 2027), ScheduleJobs.F("description", "New year")),
+                ScheduleJobs.Item("Holiday", ScheduleJobs.F("id", 114), ScheduleJobs.F("day", 1), ScheduleJobs.F("month", 5), ScheduleJobs.F("year", 2027), ScheduleJobs.F("description", "Labour day")) }));
+            Call("sendTriggers", Id("T-qa"), Sync("TRIGGERS-ADD"), Soap.Arg("triggers", new XElement(Soap.Access + "Trigger",
+                new XElement("triggerName", "Break"), new XElement("triggerType", "F4"), ScheduleJobs.TimeSpecs(new string('1', 48)))));
+            var f = nHibernateSession.Instance.SessionFactory;
+            new AMWebService.TriggerController(nHibernateSession.Instance).AddUpdateTerminalTrigger(new Trigger { triggerName = "Break", triggerType = triggerType.F4, timeSpec = new Timespec[0] }, "T-qa", true);
+            new DoorScheduleDAO(f).Update(new DoorScheduleMap { TerminalID = "T-qa", TimeSession = 5, DoorStatus = "0" }, "T-qa", true);
+            var bells = new BellScheduleDAO(f);
+            foreach (int time in new[] { 480, 720 }) bells.SaveOrUpdate(new BellScheduleMap { TerminalID = "T-qa", Day = 1, Time = time, Duration = 5, Bell = true }, "T-qa");
+            int[] bellIDs = { bells.getBellSchedule("T-qa", 1, 480).BellSchedID, bells.getBellSchedule("T-qa", 1, 720).BellSchedID };
+
+            var sent = new[] { "USER-ADD:U1101", "USER-ADD:U1102", "DEPARTMENT-ADD:111", "GROUPS-ADD:112", "HOLIDAYS-ADD:New year", "HOLIDAYS-ADD:Labour day" };
+            Assert.Equal(sent.Concat(new[] { "TRIGGERS-UPDATE:F4", "DOORSCHEDULE-UPDATE:384", "BELLSCHEDULE-ADD:" + bellIDs[0], "BELLSCHEDULE-ADD:" + bellIDs[1] }).OrderBy(x => x),
+                Drain("T-qa").OrderBy(x => x));
+            Assert.Equal(sent.OrderBy(x => x), Drain("T-qc").OrderBy(x => x));
+
+            new BellScheduleDAO(f).Delete(bellIDs[0], "T-qa");
+            Assert.Equal(new[] { "BELLSCHEDULE-DELETE:" + bellIDs[0] }, Drain("T-qa"));
+            Assert.Equal("-1", Call("getDeleteBellSchedule", Id("T-qa")));
+        }
+
+        [Fact]
         public void RegistrationPackageHoldsUsersAndDepartments()
         {
             Terminals.Register("T-pkg");

@@ -12,7 +12,7 @@ namespace AccessManager.Tests
     {
         static readonly byte[] Template = { 1, 2, 3, 250, 0, 7 };
 
-        static XElement User(int id, string userID, byte[] fingerprint = null) => new XElement(Soap.Access + "User",
+        internal static XElement User(int id, string userID, byte[] fingerprint = null) => new XElement(Soap.Access + "User",
             new XElement("id", id), new XElement("userID", userID), new XElement("firstName", "First " + id),
             new XElement("lastName", "Last"), new XElement("password", "1234"), new XElement("cardsn", "C" + id),
             new XElement("status", new XElement("active", true), new XElement("smartCard", true), new XElement("fingerprint", fingerprint != null),

@@ -174,8 +174,6 @@ namespace AccessManagerCore
                         DateTime dt = DateTime.Now;
                         DepartmentSyncMap ds = new DepartmentSyncMap(pDepartmentID, pTerminalID, pStatus, dt);
 
-                        session.Save(ds);
-
                         TerminalSyncMap tdt = null;
 
                         switch (pStatus)
@@ -193,6 +191,9 @@ namespace AccessManagerCore
 
 
                         session.Save(tdt);
+                        // The department row takes the terminal row's ID, as in SyncToALLTerminals.
+                        ds.ID = tdt.ID;
+                        session.Save(ds);
 
 
                         //commit save of sync

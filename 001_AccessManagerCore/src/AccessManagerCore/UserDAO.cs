@@ -1201,6 +1201,8 @@ namespace AccessManagerCore
                     { 
                         SyncUser_ADD_ToDeptTerminals(session, usr.UserID,usr.ID, terminalID,"terminal");
                     }
+                    // The user sync rows keep the IDs copied onto them, so they are written here.
+                    session.Flush();
 
                 }
             }

@@ -73,7 +73,7 @@ create table access_bell_schedule (
     );
 
 create table access_bell_schedule_sync (
-        ID INTEGER NOT NULL AUTO_INCREMENT,
+        ID INTEGER not null,
        BellSchedID INTEGER,
        TerminalID VARCHAR(255),
        Status VARCHAR(255),
@@ -96,7 +96,7 @@ create table access_department (
     );
 
 create table access_department_sync (
-        ID INTEGER NOT NULL AUTO_INCREMENT,
+        ID INTEGER not null,
        DepartmentID INTEGER,
        TerminalID VARCHAR(255),
        Status VARCHAR(255),
@@ -112,7 +112,7 @@ create table access_door_schedule (
     );
 
 create table access_door_schedule_sync (
-        ID INTEGER NOT NULL AUTO_INCREMENT,
+        ID INTEGER not null,
        TimeSession INTEGER,
        TerminalID VARCHAR(255),
        Status VARCHAR(255),
@@ -161,7 +161,7 @@ create table access_group_rights (
     );
 
 create table access_group_sync (
-        ID INTEGER NOT NULL AUTO_INCREMENT,
+        ID INTEGER not null,
        GroupID INTEGER,
        TerminalID VARCHAR(255),
        Status VARCHAR(255),
@@ -180,7 +180,7 @@ create table access_holiday (
     );
 
 create table access_holiday_sync (
-        ID INTEGER NOT NULL AUTO_INCREMENT,
+        ID INTEGER not null,
        holidayID INTEGER,
        TerminalID VARCHAR(255),
        Status VARCHAR(255),
@@ -271,7 +271,7 @@ create table access_terminal_user_uid (
     );
 
 create table access_trigger_sync (
-        ID INTEGER NOT NULL AUTO_INCREMENT,
+        ID INTEGER not null,
        Trigger_ID INTEGER,
        TerminalID VARCHAR(255),
        Status VARCHAR(255),
@@ -356,7 +356,7 @@ create table access_user_sms_email (
     );
 
 create table access_user_sync (
-        ID INTEGER NOT NULL AUTO_INCREMENT,
+        ID INTEGER not null,
        UserID VARCHAR(255),
        TerminalID VARCHAR(255),
        Status VARCHAR(255),
@@ -366,7 +366,7 @@ create table access_user_sync (
     );
 
 create table access_user_uid (
-        ID INTEGER NOT NULL AUTO_INCREMENT,
+        ID INTEGER not null,
        UserID VARCHAR(255),
        TerminalID VARCHAR(255),
        primary key (ID)
