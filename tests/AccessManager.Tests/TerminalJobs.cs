@@ -66,7 +66,7 @@ namespace AccessManager.Tests
             foreach (string t in new[] { "T-qa", "T-qb", "T-qc" }) Terminals.Register(t);
             Drain("T-qa");
             Drain("T-qc");
-            Call("sendUsers", Id("T-qb"), Sync("USER-ADD"), Soap.Arg("users", new object[] { UserJobs.User(1101, "U1101"), UserJobs.User(1102, "U1102") }));
+            Call("sendUsers", Id("T-qb"), Sync("USER-ADD"), Soap.Arg("users", new object[] { UserJobs.User(7601, "U7601"), UserJobs.User(7602, "U7602") }));
             Call("sendDepartments", Id("T-qb"), Sync("DEPARTMENT-ADD"), Soap.Arg("departments", ScheduleJobs.Item("Department",
                 ScheduleJobs.F("departmentID", 111), ScheduleJobs.F("departmentName", "Stores"), ScheduleJobs.F("departmentDescription", "Stores"))));
             Call("sendGroups", Id("T-qb"), Sync("GROUPS-ADD"), Soap.Arg("groups", ScheduleJobs.Item("Group",
@@ -83,7 +83,7 @@ namespace AccessManager.Tests
             foreach (int time in new[] { 480, 720 }) bells.SaveOrUpdate(new BellScheduleMap { TerminalID = "T-qa", Day = 1, Time = time, Duration = 5, Bell = true }, "T-qa");
             int[] bellIDs = { bells.getBellSchedule("T-qa", 1, 480).BellSchedID, bells.getBellSchedule("T-qa", 1, 720).BellSchedID };
 
-            var sent = new[] { "USER-ADD:U1101", "USER-ADD:U1102", "DEPARTMENT-ADD:111", "GROUPS-ADD:112", "HOLIDAYS-ADD:New year", "HOLIDAYS-ADD:Labour day" };
+            var sent = new[] { "USER-ADD:U7601", "USER-ADD:U7602", "DEPARTMENT-ADD:111", "GROUPS-ADD:112", "HOLIDAYS-ADD:New year", "HOLIDAYS-ADD:Labour day" };
             Assert.Equal(sent.Concat(new[] { "TRIGGERS-UPDATE:F4", "DOORSCHEDULE-UPDATE:384", "BELLSCHEDULE-ADD:" + bellIDs[0], "BELLSCHEDULE-ADD:" + bellIDs[1] }).OrderBy(x => x),
                 Drain("T-qa").OrderBy(x => x));
             Assert.Equal(sent.OrderBy(x => x), Drain("T-qc").OrderBy(x => x));

@@ -41,6 +41,33 @@ namespace AccessManager.Tests
         }
 
         [Fact]
+        public void UserUpdatedByOneTerminalReachesTheOthers()
+        {
+            foreach (string t in new[] { "T-up1", "T-up2", "T-up3" }) Terminals.Register(t);
+            Call("sendUsers", Id("T-up1"), Sync("USER-ADD"), Soap.Arg("users", new object[] { User(7701, "E701"), User(7702, "E702") }));
+            Drain("T-up2");
+            Drain("T-up3");
+            XElement update = User(7702, "E702");
+            update.Element("firstName").Value = "Renamed";
+            update.Element("adminLevel").Value = "SUPERADMIN";
+            update.Element("status").Element("active").Value = "false";
+            update.Element("departmentID").Value = "5";
+            update.Element("groupID").ReplaceWith(new XElement("groupID", 6), new XElement("groupID", 7));
+            Assert.Equal("OK", Call("sendUsers", Id("T-up2"), Sync("USER-UPDATE"), Soap.Arg("users", update)));
+
+            UserMap stored = new UserDAO(nHibernateSession.Instance.SessionFactory).getUser("E702");
+            Assert.Equal(new object[] { "Renamed", false }, new object[] { stored.FirstName, stored.Active });
+            Assert.Equal(new[] { 5 }, stored.UserDeptMap.Select(d => d.DeptID));
+            Assert.Equal(new[] { 6, 7 }, stored.UserGroupMap.Select(g => g.GroupID).OrderBy(g => g));
+            foreach (string other in new[] { "T-up1", "T-up3" })
+            {
+                Assert.Equal("USER-UPDATE", Call("synchronize", Id(other)));
+                XElement sent = Get("getUsers", other, "USER-UPDATE").Single();
+                Assert.Equal(new[] { "Renamed", "SUPERADMIN" }, new[] { "firstName", "adminLevel" }.Select(f => sent.Child(f).Value));
+            }
+        }
+
+        [Fact]
         public void DeletedUserIsQueuedForTheOtherTerminal()
         {
             Terminals.Register("T-d1");
