@@ -468,7 +468,7 @@ namespace AMWebService
 
                 user.fingerprints = new Fingerprint[1];
                 //add fingerprint image, if available
-                if (userfpMap != null)
+                if (userfpMap != null && userfpMap.FPTemplate != null)
                 {
                     if (userfpMap.FPTemplate.Length > 0)
                     {
@@ -481,7 +481,8 @@ namespace AMWebService
                 }
                 else
                 {
-                    // No stored template means fingerprints is null, not an empty array.
+                    // No stored template (no row, or a row without one) means fingerprints is null,
+                    // not an empty array.
                     user.fingerprints = null;
                 }
             }

@@ -44,6 +44,15 @@ namespace AccessManager.Tests
         }
 
         [Fact]
+        public void EmployeeWithoutFingerprintReachesTheTerminals()
+        {
+            Terminals.Register("T-api-fp");
+            Terminals.Drain("T-api-fp");
+            new API_DAO_Employee().AddEmployee(new List<Employee> { Emp("API-NOFP", "Nofp", 0) });
+            Assert.Equal(new[] { "USER-ADD:API-NOFP" }, Terminals.Drain("T-api-fp"));
+        }
+
+        [Fact]
         public void DepartmentsAreAddedUpdatedAndDeleted()
         {
             var api = new API_DAO_Departments();
