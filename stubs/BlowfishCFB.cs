@@ -1,5 +1,5 @@
-// Stand-in for BlowfishNET.BlowfishCFB (not served by any registry): Blowfish in 64-bit CFB mode
-// with a zero IV, handed on to BouncyCastle's BlowfishEngine and CfbBlockCipher.
+// Stand-in for BlowfishNET.BlowfishCFB (not served by any registry): Blowfish decryption in 64-bit
+// CFB mode with a zero IV, handed on to BouncyCastle's BlowfishEngine and CfbBlockCipher.
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Modes;
 using Org.BouncyCastle.Crypto.Parameters;
@@ -16,21 +16,11 @@ namespace BlowfishNET
             System.Array.Copy(key, offset, this.key, 0, length);
         }
 
-        public int Encrypt(byte[] dataIn, int posIn, byte[] dataOut, int posOut, int count)
-        {
-            return Run(true, dataIn, posIn, dataOut, posOut, count);
-        }
-
+        // CFB is a stream mode: the last, short block is padded for the cipher and cut again.
         public int Decrypt(byte[] dataIn, int posIn, byte[] dataOut, int posOut, int count)
         {
-            return Run(false, dataIn, posIn, dataOut, posOut, count);
-        }
-
-        // CFB is a stream mode: the last, short block is padded for the cipher and cut again.
-        private int Run(bool encrypt, byte[] dataIn, int posIn, byte[] dataOut, int posOut, int count)
-        {
             var cipher = new CfbBlockCipher(new BlowfishEngine(), 64);
-            cipher.Init(encrypt, new ParametersWithIV(new KeyParameter(key), new byte[8]));
+            cipher.Init(false, new ParametersWithIV(new KeyParameter(key), new byte[8]));
             int blocks = (count + 7) / 8;
             byte[] input = new byte[blocks * 8], output = new byte[blocks * 8];
             System.Array.Copy(dataIn, posIn, input, 0, count);

@@ -14,8 +14,9 @@ class Program
         string account = args.Length > 0 ? args[0] : "admin", password = args.Length > 1 ? args[1] : "admin";
 
         var departments = new API_DAO_Departments();
-        departments.AddOrUpdateDepartments(new List<Department> { new Department { DepartmentID = -1, DepartmentName = "Example dept " + DateTime.Now.Ticks } }, true);
-        Department dept = departments.getDepartments().Last();
+        string deptName = "Example dept " + DateTime.Now.Ticks;
+        departments.AddOrUpdateDepartments(new List<Department> { new Department { DepartmentID = -1, DepartmentName = deptName } }, true);
+        Department dept = departments.getDepartments().Single(d => d.DepartmentName == deptName);
         Console.WriteLine("Department {0}: {1}", dept.DepartmentID, dept.DepartmentName);
 
         var groups = new API_DAO_AccessGroups();

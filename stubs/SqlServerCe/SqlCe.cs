@@ -13,7 +13,6 @@ namespace System.Data.SqlServerCe
 {
     public class SqlCeConnection : IDisposable
     {
-        private string connectionString;
         internal SqliteConnection Inner { get; private set; }
 
         public SqlCeConnection() { }
@@ -25,14 +24,12 @@ namespace System.Data.SqlServerCe
 
         public string ConnectionString
         {
-            get { return connectionString; }
             set
             {
                 var ce = new DbConnectionStringBuilder { ConnectionString = value };
                 string file = Convert.ToString(ce["Data Source"]).Trim().Replace('\\', '/');
                 Inner?.Dispose();
                 Inner = new SqliteConnection("Data Source=" + file + ";FailIfMissing=True");
-                connectionString = value;
             }
         }
 
@@ -57,22 +54,17 @@ namespace System.Data.SqlServerCe
         }
     }
 
+    // The type and size belong to SQL Server Compact: SQLite takes the value as it is.
     public class SqlCeParameter
     {
         public SqlCeParameter(string parameterName, SqlDbType dbType)
         {
             ParameterName = parameterName;
-            SqlDbType = dbType;
         }
 
-        public SqlCeParameter(string parameterName, SqlDbType dbType, int size) : this(parameterName, dbType)
-        {
-            Size = size;
-        }
+        public SqlCeParameter(string parameterName, SqlDbType dbType, int size) : this(parameterName, dbType) { }
 
         public string ParameterName { get; set; }
-        public SqlDbType SqlDbType { get; set; }
-        public int Size { get; set; }
         public object Value { get; set; }
     }
 
@@ -90,10 +82,8 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeCommand : IDisposable
+    public class SqlCeCommand
     {
-        public SqlCeCommand() { }
-
         public SqlCeCommand(string commandText, SqlCeConnection connection)
         {
             CommandText = commandText;
@@ -111,8 +101,6 @@ namespace System.Data.SqlServerCe
                 cmd.Parameters.AddWithValue(p.ParameterName, p.Value ?? DBNull.Value);
             return cmd;
         }
-
-        public void Dispose() { }
     }
 
     public class SqlCeDataAdapter : IDisposable
@@ -171,7 +159,7 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    public class SqlCeCommandBuilder : IDisposable
+    public class SqlCeCommandBuilder
     {
         private readonly SqlCeDataAdapter adapter;
         internal SqliteCommandBuilder Inner { get; set; }
@@ -190,10 +178,5 @@ namespace System.Data.SqlServerCe
         public SqlCeCommand GetInsertCommand() { return Wrap(Inner.GetInsertCommand()); }
         public SqlCeCommand GetUpdateCommand() { return Wrap(Inner.GetUpdateCommand()); }
         public SqlCeCommand GetDeleteCommand() { return Wrap(Inner.GetDeleteCommand()); }
-
-        public void Dispose()
-        {
-            Inner?.Dispose();
-        }
     }
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using AccessManagerCore;
-using BlowfishNET;
 using Xunit;
 
 namespace AccessManager.Tests
@@ -16,17 +15,21 @@ namespace AccessManager.Tests
 
         static string Call(string method, params object[] args) => Soap.Result("AgentService", Agent, method, args);
 
-        static byte[] Encrypt(string line, string magic = Magic)
-        {
-            byte[] plain = Encoding.UTF8.GetBytes(line), key = Encoding.UTF8.GetBytes(magic), cipher = new byte[plain.Length];
-            new BlowfishCFB(key, 0, key.Length).Encrypt(plain, 0, cipher, 0, plain.Length);
-            return cipher;
-        }
-
-        static string Line(long seconds, string user, string terminal) => seconds + "\t" + user + "\t" + "IN" + "\t" + terminal + "\t127.0.0.1\tremark\tFP";
+        /// <summary>
+        /// Made with another Blowfish implementation (64-bit CFB, zero IV, key "belsanix"), the log
+        /// "1797235200\tK9\tIN\tT-kat\t10.1.1.5\tok\tCARD".
+        /// </summary>
+        static readonly byte[] Kat = Convert.FromBase64String("4rdWHC1h9w0j8rbQzFIushZbfeRQaKcOFHf6r9Nx0PWmtxxPaNyP");
+        static readonly byte[] NotALog = Encoding.ASCII.GetBytes("not a log line");
 
         static EventLogsMap[] Stored(string terminal) =>
             new EventLogsDAO(nHibernateSession.Instance.SessionFactory).getLogBySearchOption(null, null, false, null, null, null, terminal, null, null, 0, 100, "TimeStamps", "ASC").ToArray();
+
+        /// <summary>Both tests send the same log, which is stored once: each starts without it.</summary>
+        static void RemoveKatLogs()
+        {
+            foreach (EventLogsMap log in Stored("T-kat")) new EventLogsDAO(nHibernateSession.Instance.SessionFactory).DeleteLogsByID(log.ID);
+        }
 
         [Fact]
         public void PlainLogIsStored()
@@ -42,21 +45,23 @@ namespace AccessManager.Tests
         [Fact]
         public void EncryptedLogWithPhotoIsDecryptedAndStored()
         {
+            RemoveKatLogs();
             var photo = new XElement("photo", new XElement("hasPhoto", true), new XElement("photoData", Convert.ToBase64String(new byte[] { 9, 8, 7 })));
-            Assert.Equal("OK", Call("encryptLog", new XElement("encryptedLog", Convert.ToBase64String(Encrypt(Line(1772355600, "B2", "T-enc")))), photo));
-            EventLogsMap stored = Stored("T-enc").Single();
-            Assert.Equal("B2", stored.UserID);
+            Assert.Equal("OK", Call("encryptLog", new XElement("encryptedLog", Convert.ToBase64String(Kat)), photo));
+            EventLogsMap stored = Stored("T-kat").Single();
+            Assert.Equal(new object[] { "K9", "IN", new DateTime(2026, 12, 14, 8, 0, 0) }, new object[] { stored.UserID, stored.EventID, stored.TimeStamps });
             Assert.Equal(new byte[] { 9, 8, 7 }, stored.Photo);
         }
 
         [Fact]
         public void BatchStopsAtALogThatDoesNotParseAndKeepsTheOnesBefore()
         {
-            XElement Item(byte[] cipher) => new XElement("elogs", new XElement("encryptedLog", Convert.ToBase64String(cipher)));
-            var batch = new XElement("encryptedLogs", Item(Encrypt(Line(1772355601, "C1", "T-multi"))), Item(Encrypt(Line(1772355602, "C2", "T-multi"))),
-                Item(Encrypt(Line(1772355603, "C3", "T-multi"), "wrong-key")), Item(Encrypt(Line(1772355604, "C4", "T-multi"))));
-            Assert.Throws<SoapFault>(() => Call("encryptLogMultiple", batch));
-            Assert.Equal(new[] { "C1", "C2" }, Stored("T-multi").Select(l => l.UserID));
+            RemoveKatLogs();
+            XElement Batch(params byte[][] logs) => new XElement("encryptedLogs", logs.Select(l => new XElement("elogs", new XElement("encryptedLog", Convert.ToBase64String(l)))));
+            Assert.Throws<SoapFault>(() => Call("encryptLogMultiple", Batch(NotALog, Kat)));
+            Assert.Empty(Stored("T-kat"));
+            Assert.Throws<SoapFault>(() => Call("encryptLogMultiple", Batch(Kat, NotALog)));
+            Assert.Equal(new[] { "K9" }, Stored("T-kat").Select(l => l.UserID));
         }
 
         [Fact]

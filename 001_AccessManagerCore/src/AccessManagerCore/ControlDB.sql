@@ -29,13 +29,6 @@ CREATE TABLE IF NOT EXISTS access_session (
     Session_TimeOut INTEGER
 );
 
-CREATE TABLE IF NOT EXISTS access_locale (
-    ID INTEGER PRIMARY KEY,
-    DRADEREX_User NVARCHAR(150),
-    DRADEREX_Culture NVARCHAR(50),
-    DRADEREX_Server NVARCHAR(200)
-);
-
 CREATE TABLE IF NOT EXISTS access_timezone (
     StandardName NVARCHAR(200) PRIMARY KEY,
     ZoneName NVARCHAR(200) NOT NULL
