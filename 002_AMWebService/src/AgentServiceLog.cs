@@ -1,6 +1,7 @@
 using System;
 using System.Web.Services;
 using System.Web.Services.Protocols;
+using System.Xml.Serialization;
 using AccessManagerCore;
 
 namespace AMWebService
@@ -42,7 +43,10 @@ namespace AMWebService
             SingletonTerminal terminal = SingletonTerminal.getInstance();
             if (!terminal.IsRegistered(registrationID))
                 return "NOTREGISTERED";
-            return terminal.getSync(registrationID).ToString();
+            // The name synchronize answers (USER-ADD), not the member's (USERADD).
+            syncType sync = terminal.getSync(registrationID);
+            var name = (XmlEnumAttribute)Attribute.GetCustomAttribute(typeof(syncType).GetField(sync.ToString()), typeof(XmlEnumAttribute));
+            return name == null ? sync.ToString() : name.Name;
         }
     }
 }

@@ -476,7 +476,28 @@ namespace AMWebService
         }
         private String GetDayRole(String tm_pattern)
         {
-            return new PackageUtils().GetDayRole(tm_pattern);
+            String dayRole = tm_pattern;
+            // Packs a 48-character '0'/'1' pattern into 6 bytes, 8 characters per byte, with the
+            // first character of each group as the lowest bit. Example: "10000000" gives 0x01 and
+            // "00000001" gives 0x80, so 48 '1's give "FFFFFFFFFFFF". A pattern shorter than 48
+            // characters throws IndexOutOfRangeException.
+            int[] arr = new int[6];
+
+            for (int x = 0; x < 6; x++)
+            {
+                arr[x] = 0;
+
+                for (int i = 0; i < 8; i++)
+                {
+                    var index = (x + 1) * 8 - i - 1;
+                    arr[x] = arr[x] << 1;
+                    arr[x] |= dayRole[index] == '1' ? 1 : 0;
+                }
+            }
+
+            String hex = String.Format("{0:X2}{1:X2}{2:X2}{3:X2}{4:X2}{5:X2}",
+            arr[0], arr[1], arr[2], arr[3], arr[4], arr[5]);
+            return hex;
         }
 
         public void CleanGroupSync(syncType stype, String terminalID, DateTime tm) // remove sync entries left

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Net;
 using System.Text; 
+using ICSharpCode.SharpZipLib.Tar;
 using System.IO;
 using BlowfishNET;
 
@@ -11,11 +12,16 @@ namespace AMWebService
     {
         public static string smsFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\BelsaNix\AccessManager\SMStexts\";
         public static string emailFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\BelsaNix\AccessManager\Emailtexts\";
+        private static string tmpFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\BelsaNix\AccessManager\tmp";
         public  static string commonFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Belsanix\AccessManager";
         public static string controlDatabaseFile = commonFolder + @"\AccessManager_Config"; 
         public static string getTempFolder() 
         {
-            return new AccessManagerCore.PackageUtils().getTempFolder();
+            if (!Directory.Exists(tmpFolder))
+            {
+                Directory.CreateDirectory(tmpFolder);
+            }
+            return tmpFolder;
         }
 
         public static String GetIPAddress()
@@ -55,12 +61,61 @@ namespace AMWebService
 
         public static void CreateTar(string outputTarFilename, string sourceDirectory)
         {
-            new AccessManagerCore.PackageUtils().CreateTar(outputTarFilename, sourceDirectory);
+            using (FileStream fs = new FileStream(outputTarFilename, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                using (TarArchive tarArchive = TarArchive.CreateOutputTarArchive(fs))
+                {
+                    AddDirectoryFilesToTar(tarArchive, sourceDirectory, true);
+                }
+            }
+
+        }
+
+        public static void AddDirectoryFilesToTar(TarArchive tarArchive, string sourceDirectory, bool recurse)
+        {
+             
+            if (recurse)
+            {
+                string[] directories = Directory.GetDirectories(sourceDirectory);
+                foreach (string directory in directories)
+                    AddDirectoryFilesToTar(tarArchive, directory, recurse);
+            }
+
+            string[] filenames = Directory.GetFiles(sourceDirectory);
+            foreach (string filename in filenames)
+            {
+                // On Mono a name such as ".\T1/dbdump.sql" keeps its backslash: it goes in as "./T1/dbdump.sql".
+                TarEntry tarEntry = TarEntry.CreateEntryFromFile(filename.Replace('\\', '/'));
+
+                tarArchive.WriteEntry(tarEntry, true);
+            }
         }
 
         public static byte[] FileToByteArray(string _FileName)
         {
-            return new AccessManagerCore.PackageUtils().FileToByteArray(_FileName);
+            byte[] _Buffer = null;
+            System.IO.FileStream _FileStream = null;
+            System.IO.BinaryReader _BinaryReader = null;
+
+            try {
+                _FileStream = new FileStream(_FileName, FileMode.Open, FileAccess.Read);
+                _BinaryReader = new System.IO.BinaryReader(_FileStream);
+
+                long _TotalBytes = new System.IO.FileInfo(_FileName).Length;
+                _Buffer = _BinaryReader.ReadBytes((Int32)_TotalBytes);
+            } catch (Exception ex) {
+                throw ex; 
+            }
+            finally
+            {
+                if (_FileStream != null)
+                {
+                    _FileStream.Close();
+                    _FileStream.Dispose();
+                    _BinaryReader.Close();
+                }
+            }
+            return _Buffer;
         }
 
         public static UInt32 Convert2Time_t(DateTime dtm)

@@ -70,6 +70,8 @@ namespace AccessManager.Tests
             Assert.Equal("NOTREGISTERED", Call("sync", new XElement("magic", Magic), new XElement("registrationID", "T-agent")));
             Terminals.Register("T-agent");
             Assert.Equal("NONE", Call("sync", new XElement("magic", Magic), new XElement("registrationID", "T-agent")));
+            new UserDAO(nHibernateSession.Instance.SessionFactory).Save(new UserMap { ID = 9601, UserID = "agent-9601", Active = true }, true);
+            Assert.Equal("USER-ADD", Call("sync", new XElement("magic", Magic), new XElement("registrationID", "T-agent")));
         }
     }
 }

@@ -5,13 +5,19 @@ using ICSharpCode.SharpZipLib.Tar;
 namespace AccessManagerCore
 {
     /// <summary>
-    /// Helpers that build a terminal's SQL package: the dump folders, the per-user SQL lines and
-    /// fingerprint files, and the tar that is sent to the terminal.
+    /// What SyncDBDAO uses to build a terminal's SQL package: the dump folders, the per-user SQL
+    /// lines and fingerprint files, the day roles, and the tar that is sent to the terminal.
     /// </summary>
     public class PackageUtils
     {
-        private const int STATUS1_ACTIVE = 0x01, STATUS1_AUTOMATCH = 0x02, STATUS1_SMARTCARD = 0x04, STATUS1_PASSWORD = 0x08,
-            STATUS1_FINGERPRINT = 0x10, STATUS1_SMARTCARDACC = 0x20, STATUS1_PASSWORDACC = 0x40, STATUS1_FINGERPRINTACC = 0x80;
+        const int EMPLOYEE_STATUS1_ACTIVE = 0x00000001;
+        const int EMPLOYEE_STATUS1_AUTOMATCH = 0x00000002;
+        const int EMPLOYEE_STATUS1_SMARTCARD = 0x00000004;
+        const int EMPLOYEE_STATUS1_PASSWORD = 0x00000008;
+        const int EMPLOYEE_STATUS1_FINGERPRINT = 0x00000010;
+        const int EMPLOYEE_STATUS1_SMARTCARDACC = 0x00000020;
+        const int EMPLOYEE_STATUS1_PASSWORDACC = 0x00000040;
+        const int EMPLOYEE_STATUS1_FINGERPRINTACC = 0x00000080;
 
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(PackageUtils));
 
@@ -49,35 +55,23 @@ namespace AccessManagerCore
             }
         }
 
+        /// <summary>
+        /// Every file below sourceDirectory, as Utility.CreateTar in the web service packs them: on
+        /// Mono a name such as ".\T1/dbdump.sql" keeps its backslash, so it goes in as "./T1/dbdump.sql".
+        /// </summary>
         public void CreateTar(string outputTarFilename, string sourceDirectory)
         {
             using (FileStream fs = new FileStream(outputTarFilename, FileMode.Create, FileAccess.Write, FileShare.None))
             {
                 using (TarArchive tarArchive = TarArchive.CreateOutputTarArchive(fs))
                 {
-                    AddDirectoryFilesToTar(tarArchive, sourceDirectory, true);
+                    foreach (string filename in Directory.GetFiles(sourceDirectory, "*", SearchOption.AllDirectories))
+                    {
+                        TarEntry tarEntry = TarEntry.CreateEntryFromFile(filename.Replace('\\', '/'));
+
+                        tarArchive.WriteEntry(tarEntry, true);
+                    }
                 }
-            }
-
-        }
-
-        public void AddDirectoryFilesToTar(TarArchive tarArchive, string sourceDirectory, bool recurse)
-        {
-             
-            if (recurse)
-            {
-                string[] directories = Directory.GetDirectories(sourceDirectory);
-                foreach (string directory in directories)
-                    AddDirectoryFilesToTar(tarArchive, directory, recurse);
-            }
-
-            string[] filenames = Directory.GetFiles(sourceDirectory);
-            foreach (string filename in filenames)
-            {
-                // Names such as ".\T1/dbdump.sql" (backslash paths on Mono) go into the tar as "T1/dbdump.sql".
-                TarEntry tarEntry = TarEntry.CreateEntryFromFile(filename.Replace('\\', '/'));
-
-                tarArchive.WriteEntry(tarEntry, true);
             }
         }
 
@@ -92,49 +86,99 @@ namespace AccessManagerCore
         /// </summary>
         public string getUserSQLLine(UserMap user, TerminalMap terminal, string timezone)
         {
-            string grp = "", dpt = "", role = "P";
-            foreach (UserGroupMap g in user.UserGroupMap) grp += g.GroupID + ";";
-            foreach (UserDeptMap d in user.UserDeptMap) dpt += d.DeptID + ";";
-            if (grp != "") grp = ";" + grp;
-            if (dpt != "") dpt = ";" + dpt;
-            switch (user.AdminLevel)
+            string usr1 = ";0;";
+            string grp1 = "";
+            string dpt1 = "";
+            string role1 = "P";
+            bool fp = terminal.TerminalProperties.FP;
+
+            if (user.UserGroupMap.Count > 0)
             {
-                case "SUPERADMIN": role = "B"; break;
-                case "NETWORKADMIN": role = "S"; break;
-                case "USERADMIN": role = "U"; break;
-                case "DEPTADMIN": role = "D"; break;
+                grp1 = ";";
+                foreach (UserGroupMap grp in user.UserGroupMap)
+                {
+                    grp1 += grp.GroupID.ToString() + ";";
+                }
             }
-            DateTime expiry = new DateTime(1970, 1, 1);
+            if (user.UserDeptMap.Count > 0)
+            {
+                dpt1 = ";";
+                foreach (UserDeptMap dept in user.UserDeptMap)
+                {
+                    dpt1 += dept.DeptID.ToString() + ";";
+                }
+            }
+
+            if (user.AdminLevel == "SUPERADMIN")
+            {
+                role1 = "B";
+            }
+            else if (user.AdminLevel == "NETWORKADMIN")
+            {
+                role1 = "S";
+            }
+            else if (user.AdminLevel == "USERADMIN")
+            {
+                role1 = "U";
+            }
+            else if (user.AdminLevel == "DEPTADMIN")
+            {
+                role1 = "D";
+            }
+
+            DateTime expDate = new DateTime(1970, 1, 1);
             if (user.ExpiryDate != null && ((DateTime)user.ExpiryDate).Year != 1970)
             {
-                expiry = (DateTime)user.ExpiryDate;
-                try { expiry = TimeZoneInfo.ConvertTimeToUtc(expiry, TimeZoneInfo.FindSystemTimeZoneById(timezone)); }
-                catch (Exception ex) { Log.Error("getUserSQLLine expiry date: " + ex.Message); }
+                expDate = (DateTime)user.ExpiryDate;
+                try
+                {
+                    expDate = TimeZoneInfo.ConvertTimeToUtc(expDate, TimeZoneInfo.FindSystemTimeZoneById(timezone));
+                }
+                catch (Exception ex)
+                {
+                    Log.Error("getUserSQLLine expiry date: " + ex.Message);
+                }
             }
-            uint expirySeconds = Convert.ToUInt32(Math.Abs((expiry - new DateTime(1970, 1, 1)).TotalSeconds));
-            bool fp = terminal.TerminalProperties.FP;
-            return String.Format("INSERT INTO DB_EMPLOYEEINFO_T (id, employeeID, firstname, lastname, othername, roleString, jobString, deptString, " +
+            uint newDate = Convert.ToUInt32(Math.Abs((expDate - new DateTime(1970, 1, 1)).TotalSeconds));
+
+            string SQLcmd = String.Format("INSERT INTO DB_EMPLOYEEINFO_T (id, employeeID, firstname, lastname, othername, roleString, jobString, deptString, " +
                 "password, status, cardsn, fpTemplateid1, fpTemplateid2, fpTemplateid3, fpID, fpLevel, AdminLevel, message, expiryDate) " +
-                "VALUES({0}, '{1}', '{2}', '{3}', '{4}', ';0;', '{5}', '{6}', '{7}', '{8}', '{9}', 0, 0, 0, 0, {10}, '{11}', '{12}', {13});\n" +
-                "INSERT INTO DB_FINGERPRINT_INDEX_T(ID,EMPLOYEEID,FPID,GROUPID,AUTOMATCH) VALUES({0},'{1}',0,{14},{15});\n",
-                user.ID, SqlText(user.UserID), user.getSQL_FirstName(), user.getSQL_LastName(), user.getSQL_OtherName(), grp, dpt,
-                SqlText(user.Password), Status1(user, fp), SqlText(user.CardSN), user.FPLevel, role, user.getSQL_Message(), expirySeconds,
-                fp ? user.FPGroupID : 0, fp && user.AutoMatch ? 1 : 0);
+                "VALUES({0}, '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{7}', '{8}', '{9}', '{10}', 0, 0, 0, 0, {11}, '{12}', '{13}', {14});\n",
+                user.ID, EscapeSqlText(user.UserID), user.getSQL_FirstName(), user.getSQL_LastName(), user.getSQL_OtherName(),
+                usr1, grp1, dpt1, EscapeSqlText(user.Password), reverse_status(user, fp), EscapeSqlText(user.CardSN), user.FPLevel, role1, user.getSQL_Message(), newDate);
+
+            // Without fingerprint the terminal gets no group and no automatch.
+            SQLcmd += String.Format("INSERT INTO DB_FINGERPRINT_INDEX_T(ID,EMPLOYEEID,FPID,GROUPID,AUTOMATCH) VALUES({0},'{1}',0,{2},{3});\n",
+                user.ID, EscapeSqlText(user.UserID), fp ? user.FPGroupID : 0, fp && user.AutoMatch ? 1 : 0);
+            return SQLcmd;
         }
 
         /// <summary>
         /// Writes the user's template of the terminal's fingerprint type to fam\ID.idk (FLI, the IDKit
-        /// template) or fam\ID.tp (FAM, the TouchChip template) in the dump folder; other types and terminals without fingerprint
-        /// write nothing.
+        /// template) or fam\ID.tp (FAM, the TouchChip template) in the dump folder; other types and
+        /// terminals without fingerprint write nothing.
         /// </summary>
         public void writeFPTemplateToFile(UserMap user, TerminalMap terminal, string dumpDir)
         {
-            if (!terminal.TerminalProperties.FP) return;
-            string ext = terminal.TerminalProperties.FPType == TERMINAL_FPTYPE.FLI ? "idk"
-                : terminal.TerminalProperties.FPType == TERMINAL_FPTYPE.FAM ? "tp" : null;
+            if (!terminal.TerminalProperties.FP)
+            {
+                return;
+            }
+            string fpFile = null;
+            switch (terminal.TerminalProperties.FPType)
+            {
+                case TERMINAL_FPTYPE.FLI:
+                    fpFile = String.Format("{0}.idk", user.ID);
+                    break;
+                case TERMINAL_FPTYPE.FAM:
+                    fpFile = String.Format("{0}.tp", user.ID);
+                    break;
+            }
             byte[] template = user.getFPTemplate(terminal.TerminalProperties.FPType);
-            if (ext == null || template == null) return;
-            File.WriteAllBytes(Path.Combine(Path.Combine(dumpDir, "fam"), user.ID + "." + ext), template);
+            if (fpFile != null && template != null)
+            {
+                File.WriteAllBytes(Path.Combine(Path.Combine(dumpDir, "fam"), fpFile), template);
+            }
         }
 
         /// <summary>
@@ -167,21 +211,55 @@ namespace AccessManagerCore
 
         /// <summary>
         /// STAT1 as the terminal reads it: the access flags in the top byte over 0x83, eight hex
-        /// digits; the password bit is always set. Without fingerprint the FP flags are left out.
+        /// digits. Without fingerprint the fingerprint and automatch flags are left out.
         /// </summary>
-        private static string Status1(UserMap user, bool fp)
+        private string reverse_status(UserMap usr, bool fp)
         {
-            int mask = STATUS1_PASSWORD;
-            if (user.Active) mask |= STATUS1_ACTIVE;
-            if (user.UseCard) mask |= STATUS1_SMARTCARD | STATUS1_SMARTCARDACC;
-            if (fp && user.UseFP) mask |= STATUS1_FINGERPRINT | STATUS1_FINGERPRINTACC | (user.AutoMatch ? STATUS1_AUTOMATCH : 0);
-            if (user.UsePass) mask |= STATUS1_PASSWORDACC;
-            return ((mask << 24) | 0x83).ToString("X8");
+            int mask = 0;
+
+            if (usr.Active)
+            {
+                mask |= EMPLOYEE_STATUS1_ACTIVE;
+            }
+
+            if (usr.UseCard)
+            {
+                mask |= EMPLOYEE_STATUS1_SMARTCARD;
+                mask |= EMPLOYEE_STATUS1_SMARTCARDACC;
+            }
+
+            if (fp && usr.UseFP)
+            {
+                mask |= EMPLOYEE_STATUS1_FINGERPRINT;
+                mask |= EMPLOYEE_STATUS1_FINGERPRINTACC;
+
+                if (usr.AutoMatch)
+                {
+                    mask |= EMPLOYEE_STATUS1_AUTOMATCH;
+                }
+            }
+
+            if (usr.UsePass)
+            {
+                mask |= EMPLOYEE_STATUS1_PASSWORDACC;
+            }
+
+            // The password bit is always set, whatever UsePass says.
+            mask |= EMPLOYEE_STATUS1_PASSWORD;
+
+            mask = mask << 24;
+            mask |= 0x83;
+
+            return mask.ToString("X8");
         }
 
-        private static string SqlText(string value)
+        private static string EscapeSqlText(string value)
         {
-            return value == null ? null : value.Replace("'", "''");
+            if (value == null)
+            {
+                return value;
+            }
+            return value.Replace("'", "''");
         }
     }
 }

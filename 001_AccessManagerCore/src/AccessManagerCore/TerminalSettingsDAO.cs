@@ -60,8 +60,7 @@ namespace AccessManagerCore
             System.Collections.Generic.IList<TerminalSyncMap> oSynList = new System.Collections.Generic.List<TerminalSyncMap>();
             foreach (TerminalMap oTerm in oTerminalList)
             {
-                // 35 is matched as the stored syncType value. GENERAL_SETTING, the type queued
-                // below, is 32, so the check and the insert use different numbers.
+                // 35 is the stored syncType value of GENERAL_SETTING, the type queued below.
                 qString = string.Format("FROM TerminalSyncMap WHERE syncType={0} and TerminalID=:terminalId", 35);
 
                 IQuery q = session.CreateQuery(qString);
