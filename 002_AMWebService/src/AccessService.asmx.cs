@@ -181,12 +181,18 @@ namespace AMWebService
                 fs.Close();
             
                 string path = root + "\\" + terminalID+".tgz";
-                System.IO.Directory.SetCurrentDirectory(root);
-
-                Utility.CreateTar(path,@".\" + terminalID);
-                Log.Info("path " + path);
-                syncPackage = Utility.FileToByteArray(path);
-                System.IO.Directory.SetCurrentDirectory(dir);
+                // The working directory is process-wide: one package at a time changes it.
+                lock (typeof(System.IO.Directory))
+                {
+                    System.IO.Directory.SetCurrentDirectory(root);
+                    try
+                    {
+                        Utility.CreateTar(path,@".\" + terminalID);
+                        Log.Info("path " + path);
+                        syncPackage = Utility.FileToByteArray(path);
+                    }
+                    finally { System.IO.Directory.SetCurrentDirectory(dir); }
+                }
             }
             catch (Exception exc)
             {
@@ -216,8 +222,11 @@ namespace AMWebService
                 }
                 sdc.DumpPackage2SQLite(syncMap, terminalID);
 
-                System.IO.Directory.SetCurrentDirectory(dir);
-                Utility.CreateTar(path + ".tgz", @".\" + terminalID);
+                lock (typeof(System.IO.Directory))
+                {
+                    System.IO.Directory.SetCurrentDirectory(dir);
+                    Utility.CreateTar(path + ".tgz", @".\" + terminalID);
+                }
                 Log.Info("path " + path);
                 syncPackage = Utility.FileToByteArray(path+".tgz");
                 System.IO.Directory.Delete(path, true);
@@ -777,16 +786,19 @@ namespace AMWebService
                             Log.Info("sendUsers REGISTRATION, for Terminal:" + terminalID);
                             tc = new TerminalController(sess);
                             tc.UpdateStatus(terminalID, "busy");
-                            terminalTimezone = tc.getTerminalWinTimezoneInfo(terminalID);
-
-                            for (int i = 0; i < users.Length; i++)
+                            try
                             {
-                                if (!uc.IsUserExists(users[i].userID))
+                                terminalTimezone = tc.getTerminalWinTimezoneInfo(terminalID);
+
+                                for (int i = 0; i < users.Length; i++)
                                 {
-                                    uc.AddMasterUser(users[i], terminalID, terminalTimezone);
+                                    if (!uc.IsUserExists(users[i].userID))
+                                    {
+                                        uc.AddMasterUser(users[i], terminalID, terminalTimezone);
+                                    }
                                 }
                             }
-                            tc.UpdateStatus(terminalID, "online");
+                            finally { tc.UpdateStatus(terminalID, "online"); }
                             tc.Dispose();
                             break;
                         case syncType.USERADD:
@@ -843,6 +855,7 @@ namespace AMWebService
                 catch (Exception exc)
                 {
                     Log.Error("Web service sendUsers ERROR:" + exc.ToString());
+                    throw;
                 }
                 finally
                 {

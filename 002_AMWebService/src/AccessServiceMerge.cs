@@ -576,26 +576,28 @@ namespace AMWebService
                             tc = new TerminalController(nSession);
                             //REGISTRATION, Update status next, if register from terminal, it will be (userregistration, update status online)
                             tc.UpdateStatus(terminalID, "busy");
+                            try
+                            {
+                                wintz = tc.getTerminalWinTimezoneInfo(terminalID);
+                                usrindex = 0;
+                                for (; usrindex < users.Length; usrindex++)
+                                {
+                                    userC.MergeUser(users[usrindex], terminalID, wintz);
 
-                            wintz = tc.getTerminalWinTimezoneInfo(terminalID);
-                            usrindex = 0;
-                            for (; usrindex < users.Length; usrindex++)
-                            {
-                                userC.MergeUser(users[usrindex], terminalID, wintz);
-
-                            }
-                            UserDAO mergeDAO = new UserDAO(nSession);
-                            if (appSetting.IsAutoSync)
-                            {
-                                mergeDAO.SyncMergeUser_ADD_ToTerminals();
-                            }
-                            else
-                            {
-                                //Send only to the specific group 
-                                mergeDAO.SyncMergeUser_ADD_ToDeptTerminals(terminalID);
+                                }
+                                UserDAO mergeDAO = new UserDAO(nSession);
+                                if (appSetting.IsAutoSync)
+                                {
+                                    mergeDAO.SyncMergeUser_ADD_ToTerminals();
+                                }
+                                else
+                                {
+                                    //Send only to the specific group 
+                                    mergeDAO.SyncMergeUser_ADD_ToDeptTerminals(terminalID);
+                                }
                             }
                             //Sent to terminals in the same group and then merge, 
-                            tc.UpdateStatus(terminalID, "online");
+                            finally { tc.UpdateStatus(terminalID, "online"); }
                             tc.Dispose();
                             break;
                         case syncType.USERADD:
@@ -650,6 +652,7 @@ namespace AMWebService
                 catch (Exception e)
                 {
                     Log.Error("Web service sendUsers ERROR:" + e.ToString());
+                    throw;
                 }
                 finally
                 {
@@ -1486,14 +1489,20 @@ namespace AMWebService
 
 
                 string zipPath = dump_terminalfolder + "\\" + terminalID + ".tgz";
-                Directory.SetCurrentDirectory(dump_terminalfolder);
-                Utility.CreateTar(zipPath, ".\\" + terminalID);
+                // The working directory is process-wide: one package at a time changes it.
+                lock (typeof(Directory))
+                {
+                    Directory.SetCurrentDirectory(dump_terminalfolder);
+                    try
+                    {
+                        Utility.CreateTar(zipPath, ".\\" + terminalID);
 
 
-                Log.Info("path " + zipPath);
-                buffer = Utility.FileToByteArray(zipPath);
-
-                Directory.SetCurrentDirectory(tmpPath);
+                        Log.Info("path " + zipPath);
+                        buffer = Utility.FileToByteArray(zipPath);
+                    }
+                    finally { Directory.SetCurrentDirectory(tmpPath); }
+                }
             }
             catch (Exception ex)
             {
@@ -1528,8 +1537,11 @@ namespace AMWebService
                 sync.DumpPackage2SQLite(syncMap, terminalID);
 
                 string zipPath = tmpPath + "\\" + terminalID;
-                Directory.SetCurrentDirectory(tmpPath);
-                Utility.CreateTar(zipPath + ".tgz", ".\\" + terminalID);
+                lock (typeof(Directory))
+                {
+                    Directory.SetCurrentDirectory(tmpPath);
+                    Utility.CreateTar(zipPath + ".tgz", ".\\" + terminalID);
+                }
 
                 Log.Info("path " + zipPath);
                 rcBytes = Utility.FileToByteArray(zipPath + ".tgz");

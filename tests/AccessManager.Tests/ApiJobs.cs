@@ -38,6 +38,7 @@ namespace AccessManager.Tests
             Assert.Single(api.getEmployees(inDept));
             var unfiltered = new getEmployeeCriteria { departmentIDField = 77, pageSize = 100, pageIndex = 0 };
             Assert.Contains(api.getEmployees(unfiltered), e => e.DepartmentIDList.All(d => d != 77));
+            Assert.Equal(new[] { "API-2" }, api.getEmployees(new getEmployeeCriteria { partialUserIDField = "PI-2", pageSize = 10 }).Select(e => e.UserID));
 
             api.DeleteEmployee(new List<string> { "API-1" });
             Assert.Equal(new[] { "API-2" }, api.getEmployees(new getEmployeeCriteria { departmentIDField = 77, hasDepartmentIDField = true, pageSize = 10, pageIndex = 0 }).Select(e => e.UserID));
@@ -61,6 +62,13 @@ namespace AccessManager.Tests
             Assert.True(made.DepartmentID > 0);
             api.UpdateDepartments(new List<ApiDepartment> { new ApiDepartment { DepartmentID = made.DepartmentID, DepartmentName = "Renamed", Description = "d" } });
             Assert.Equal("Renamed", api.getDepartments().Single(d => d.DepartmentID == made.DepartmentID).DepartmentName);
+            Assert.Equal(SVC_RESPONSE_STATUS.OK, api.UpdateDepartments(new List<ApiDepartment> { new ApiDepartment { DepartmentID = made.DepartmentID, DepartmentName = "Renamed", Description = "kept name" } }).ResponseStatus);
+            Assert.Equal("kept name", api.getDepartments().Single(d => d.DepartmentID == made.DepartmentID).Description);
+            Assert.Equal(SVC_RESPONSE_STATUS.OK, api.AddOrUpdateDepartments(new List<ApiDepartment> { new ApiDepartment { DepartmentID = made.DepartmentID, DepartmentName = "Renamed", Description = "again" } }, true).ResponseStatus);
+            var clash = new List<ApiDepartment> { new ApiDepartment { DepartmentID = 77, DepartmentName = "Renamed" } };
+            Assert.Contains("Duplicate Department Name:Renamed", api.AddOrUpdateDepartments(clash, true).Message);
+            Assert.Equal(SVC_RESPONSE_STATUS.WARNING, api.UpdateDepartments(clash).ResponseStatus);
+            Assert.Equal(SVC_RESPONSE_STATUS.WARNING, api.UpdateDepartments(new List<ApiDepartment> { new ApiDepartment { DepartmentID = 99999, DepartmentName = "Nowhere" } }).ResponseStatus);
             api.DeleteDepartments(new List<int> { made.DepartmentID });
             Assert.DoesNotContain(api.getDepartments(), d => d.DepartmentID == made.DepartmentID);
         }

@@ -117,6 +117,10 @@ namespace AccessManager.Tests
             Assert.Equal(384, week.Length); // a pending update sends the terminal's whole schedule
             Assert.Equal("66", week.Single(d => d.Child("timesession").Value == "3").Child("doorstatus").Value);
             Assert.Empty(Get("getDoorOpenSchedule", "T-door", "DOORSCHEDULE-UPDATE"));
+
+            new DoorScheduleDAO(Factory).Save(new DoorScheduleMap { TerminalID = "T-door", TimeSession = 384, DoorStatus = "1" });
+            new AMWebService.DoorScheduleController(nHibernateSession.Instance).GenerateDefaultDoorSchedule("T-door");
+            Assert.Equal(384, new DoorScheduleDAO(Factory).getTerminalDoorSchedule("T-door").Count(d => d.DoorStatus == "0"));
         }
     }
 }

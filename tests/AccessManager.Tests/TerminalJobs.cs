@@ -32,6 +32,7 @@ namespace AccessManager.Tests
             Assert.Equal("success", Call("unregisterDevice", Soap.Arg("terminalSN", "T-reg")));
             Assert.Equal("no", Call("isRegistered", Soap.Arg("terminalSN", "T-reg")));
             Assert.Equal("norecord", Call("unregisterDevice", Soap.Arg("terminalSN", "T-reg")));
+            Assert.False(nHibernateSession.Instance.SessionFactory.IsClosed);
         }
 
         [Fact]

@@ -494,7 +494,6 @@ namespace AccessManagerCore
             finally
             {
                 sess.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -516,7 +515,6 @@ namespace AccessManagerCore
             finally
             {
                 sess.Close();
-                m_SessionFactory.Close();
             }
 
             return count;
@@ -605,7 +603,6 @@ namespace AccessManagerCore
             finally
             {
                 sess.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -628,7 +625,6 @@ namespace AccessManagerCore
             finally
             {
                 sess.Close();
-                m_SessionFactory.Close();
             }
 
             TerminalSettingsDAO _TermDAO = new TerminalSettingsDAO(nHibernateSession.Instance);
@@ -664,7 +660,6 @@ namespace AccessManagerCore
             finally
             {
                 sess.Close();
-                m_SessionFactory.Close();
             }
         }
     }

@@ -27,7 +27,6 @@ namespace AccessManagerCore
             {
                 m_Session.Close();
             }
-            m_SessionFactory.Close();
         }
 
         public DATABASE_TYPE DatabaseType

@@ -183,10 +183,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                // Every method closes the shared session factory in its finally block. The next
-                // call on this instance then opens a session from a factory that has already been
-                // closed.
-                m_SessionFactory.Close();
 
             }
         }
@@ -223,7 +219,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
         }
@@ -258,7 +253,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
         }
@@ -293,7 +287,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
         }
@@ -334,7 +327,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
 
@@ -383,7 +375,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
         } 
@@ -424,7 +415,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
         }
@@ -456,7 +446,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
 
@@ -484,7 +473,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
 
@@ -510,7 +498,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
 
@@ -538,7 +525,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
 
@@ -570,7 +556,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
         }		
@@ -611,7 +596,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -632,7 +616,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
         }
@@ -690,7 +673,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return id;
@@ -741,7 +723,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return id;
@@ -782,7 +763,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
         }
@@ -844,7 +824,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
 
@@ -904,7 +883,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
 

@@ -192,8 +192,7 @@ namespace AccessManagerCore
 
 
         /// <summary>
-        /// Uses a session of its own rather than m_Session; the finally closes both that session
-        /// and the whole factory.
+        /// Uses a session of its own rather than m_Session; the finally closes that session.
         /// </summary>
         public void Save(ConfigMap cmap)
         {
@@ -222,9 +221,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                // After this the factory is closed, so later calls on this instance that open
-                // sessions on it can fail.
-                m_SessionFactory.Close();
             }
         }
 
@@ -255,7 +251,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -286,7 +281,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -326,7 +320,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
             return retValue;
         }
@@ -368,8 +361,7 @@ namespace AccessManagerCore
 
 
         /// <summary>
-        /// Calls Update without a transaction or Flush, so the change is only written when that
-        /// session is later flushed.
+        /// Updates the AutoSync row and flushes its own session, so the change is written.
         /// </summary>
         public void setAutoSyncStatus(AUTOSYNCSTATUS pStatus) {
        
@@ -380,12 +372,17 @@ namespace AccessManagerCore
                 cmap = _getConfigMap(ConfigType.AutoSync, s);
                 cmap.Value = (int)pStatus;
                 s.Update(cmap);
+                s.Flush();
             }
             catch (Exception e)
             {
                 Log.Error(String.Format("ConfigDAO setAutoSyncStatus() ERROR:{0}", e.ToString()));
                 throw e;
-            }        
+            }
+            finally
+            {
+                s.Close();
+            }
         
         }
         /// <summary>

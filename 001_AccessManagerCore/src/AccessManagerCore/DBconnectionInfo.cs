@@ -347,8 +347,8 @@ namespace AccessManagerCore
                     nDataSource = String.Format(@".\{0}", _DBInstance);
                 }
 
-                nDbConStr = string.Format("Data Source={0};Initial Catalog=master;Integrated Security=true;"
-                  , nDataSource);
+                nDbConStr = string.Format("Data Source={0};Initial Catalog={1};Integrated Security=true;"
+                  , nDataSource, _DBName);
             }
             else
             {
@@ -370,10 +370,9 @@ namespace AccessManagerCore
                     nDataSource = String.Format("{0},{1}", nDataSource, _DBPort);
                 }
 
-                // Database is always master; user and password are put in verbatim, so a ';' in
-                // either would split the string.
-                nDbConStr = string.Format("Data Source={0};Initial Catalog=master;UserId={1};Password={2};"
-                       , nDataSource, _DbUser, _DbPassword);
+                // User and password are put in verbatim, so a ';' in either would split the string.
+                nDbConStr = string.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3};"
+                       , nDataSource, _DBName, _DbUser, _DbPassword);
             }
 
             return nDbConStr;
@@ -402,8 +401,8 @@ namespace AccessManagerCore
                 }
                 
 
-                nDbConStr = string.Format("Data Source={0};Initial Catalog=master;Integrated Security=true;"
-                  , nDataSource);
+                nDbConStr = string.Format("Data Source={0};Initial Catalog={1};Integrated Security=true;"
+                  , nDataSource, _DBName);
 
             }
             else
@@ -423,8 +422,8 @@ namespace AccessManagerCore
                 }
 
 
-                nDbConStr = string.Format("Data Source={0};Initial Catalog=master;UserId={1};Password={2};"
-                       , nDataSource, _DbUser, _DbPassword);
+                nDbConStr = string.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3};"
+                       , nDataSource, _DBName, _DbUser, _DbPassword);
             }
 
             return nDbConStr;
@@ -446,9 +445,8 @@ namespace AccessManagerCore
                 nDBport = MYSQL_PORT;
             }
 
-            //let the connection look at mysql database during server identification process
             string nDbConStr = string.Format("server={0};database={1};port={2};uid={3};pwd={4};"
-                       , new object[] {_DBServer, "test", nDBport, _DbUser, _DbPassword});
+                       , new object[] {_DBServer, _DBName, nDBport, _DbUser, _DbPassword});
                 
             return nDbConStr;
         }
@@ -517,8 +515,8 @@ namespace AccessManagerCore
                     nDataSource = String.Format("{0},{1}", nDataSource, _DBPort);
                 }
 
-                // Uses uid= where the DB builders use UserId=; otherwise the same as
-                // SQLEXPRESS_DBConString.
+                // Uses uid= and master where the DB builders use User ID= and DbName; otherwise the
+                // same as SQLEXPRESS_DBConString.
                 nDbConStr = string.Format("Data Source={0};Initial Catalog=master;uid={1};Password={2};"
                        , nDataSource, _DbUser, _DbPassword);
             }
@@ -571,7 +569,7 @@ namespace AccessManagerCore
                     nDataSource = String.Format("{0},{1}", nDataSource, _DBPort);
                 }
 
-                // Same as SQLSERVER_DBConString apart from the uid= key.
+                // Same as SQLSERVER_DBConString apart from the uid= key and the master database.
                 nDbConStr = string.Format("Data Source={0};Initial Catalog=master;uid={1};Password={2};"
                        , nDataSource, _DbUser, _DbPassword);
             }

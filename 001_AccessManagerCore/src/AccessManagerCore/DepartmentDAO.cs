@@ -169,9 +169,7 @@ namespace AccessManagerCore
                 {
                     try
                     {
-                        // Local time is stored here, while SyncToALLTerminals stamps records in
-                        // UTC.
-                        DateTime dt = DateTime.Now;
+                        DateTime dt = DateTime.Now.ToUniversalTime();
                         DepartmentSyncMap ds = new DepartmentSyncMap(pDepartmentID, pTerminalID, pStatus, dt);
 
                         TerminalSyncMap tdt = null;
@@ -714,8 +712,9 @@ namespace AccessManagerCore
             {
 
                 // Pick up sync target list from target table
-                NHibernate.IQuery query = session.CreateQuery(string.Format("from DepartmentSyncMap WHERE DepartmentID = {0} and terminalID = :terminalID and Status = '{1}' and tm < '{2}'", deptID, dataStatus, tm));
+                NHibernate.IQuery query = session.CreateQuery(string.Format("from DepartmentSyncMap WHERE DepartmentID = {0} and terminalID = :terminalID and Status = '{1}' and tm < :tm", deptID, dataStatus));
                 query.SetString("terminalID", terminalID);
+                query.SetDateTime("tm", tm);
 				IList<DepartmentSyncMap> department_sync_map = query.List<DepartmentSyncMap>();
 
 				// Loop through target list

@@ -95,7 +95,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -126,7 +125,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -136,7 +134,7 @@ namespace AccessManagerCore
             string queryString = "";
             try
             {
-                queryString = "DELETE FROM DoorScheduleSyncMap WHERE TerminalID = :terminalID";
+                queryString = "DELETE FROM DoorScheduleMap WHERE TerminalID = :terminalID";
                 IQuery query = session.CreateQuery(queryString);
                 query.SetString("terminalID", terminalID);
                 query.ExecuteUpdate();
@@ -149,7 +147,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -181,7 +178,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
       
@@ -205,7 +201,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -229,7 +224,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
       
@@ -256,7 +250,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return null;
@@ -298,7 +291,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -355,7 +347,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -399,7 +390,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -459,7 +449,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
     }

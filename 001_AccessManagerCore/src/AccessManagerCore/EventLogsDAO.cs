@@ -63,7 +63,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         /***
@@ -119,7 +118,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return false;
@@ -159,7 +157,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
             return magicString;
@@ -206,7 +203,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
             return settingsmap;
@@ -245,7 +241,6 @@ namespace AccessManagerCore
             {
 
                 session.Close();
-                m_SessionFactory.Close();
 
             }
             return settingsmap;
@@ -304,7 +299,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
             return deptNameList;
@@ -738,7 +732,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
             return evtlistCount;
@@ -1277,7 +1270,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
             return evtlistCount;
@@ -1478,7 +1470,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1541,7 +1532,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
         }
@@ -1593,7 +1583,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
 
             }
             return evtlistCount;

@@ -149,15 +149,12 @@ namespace AccessManagerCore
         /// Queues at most one GROUPS_UPDATE, and only for the single terminal named by terminalID,
         /// after group access rights change. The sync_stat argument is never read, so DELETE_RIGHTS
         /// callers also queue an UPDATE. No record is queued when a NEW or UPDATE is already
-        /// pending for this group and terminal. This timestamp uses local time, while the group
-        /// sync paths use UTC.
+        /// pending for this group and terminal. Stamped in UTC, as the other group sync paths.
         /// </summary>
         private void SyncAccessRightsToTerminal(ISession session, int grpID, int aID, Sync_Status sync_stat, string terminalID)
         {
             List<TerminalSyncMap> terminalList = new List<TerminalSyncMap>();
-            // Local time, unlike the UTC timestamps used by the other sync writers. Records from
-            // the two paths are therefore not on the same clock when tm is compared.
-            DateTime dt = DateTime.Now;
+            DateTime dt = DateTime.Now.ToUniversalTime();
 
             IList<GroupSyncMap> nlist = new List<GroupSyncMap>();
             IList<GroupSyncMap> lc1 = getGroupSyncByID("NEW", terminalID, grpID);
@@ -228,7 +225,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         #endregion
@@ -336,7 +332,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -376,7 +371,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -418,7 +412,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -459,7 +452,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         #endregion
@@ -512,7 +504,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         /// <summary>
@@ -561,7 +552,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
  
@@ -605,7 +595,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -658,7 +647,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         /// <summary>
@@ -702,7 +690,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         /// <summary>
@@ -732,7 +719,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         /// <summary>
@@ -784,7 +770,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return groupid;
         }
@@ -833,7 +818,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }                        
             return Aid;
         }
@@ -871,7 +855,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return deptGroups;
         }
@@ -899,7 +882,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
         }
@@ -928,7 +910,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
         }
@@ -962,7 +943,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return false;
         }
@@ -993,7 +973,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         
         }
@@ -1041,7 +1020,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
         }
@@ -1086,7 +1064,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1113,7 +1090,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return ret;
         }
@@ -1141,7 +1117,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return ret;
         }
@@ -1164,7 +1139,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1186,7 +1160,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1219,7 +1192,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1241,7 +1213,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         public IList<GroupRightsMap> getGroupRights(string terminalID) 
@@ -1262,7 +1233,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1286,7 +1256,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1316,7 +1285,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return 0;
         }
@@ -1347,7 +1315,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return 0;
         }
@@ -1398,7 +1365,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1458,7 +1424,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1510,7 +1475,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1578,7 +1542,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1641,7 +1604,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1704,7 +1666,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1747,7 +1708,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         #endregion
@@ -1771,7 +1731,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return false;
         }
@@ -1803,7 +1762,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return ret;
         }
@@ -1833,7 +1791,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return 0;
         }
@@ -1869,7 +1826,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -1917,7 +1873,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
     }

@@ -74,9 +74,9 @@ namespace AccessManagerCore
                                 asyncmap.Add(new TerminalSyncMap(tm.TerminalID, SyncType.HOLIDAYS_DELETE, dt));
                             }else
                             {
-                                // This runs in its own session and commits on its own, apart from
-                                // the caller's transaction.
-                                RemoveHolidaySync(HDD[0].ID);
+                                // Removed inside the caller's transaction on session.
+                                session.CreateQuery("delete from HolidaySyncMap WHERE ID = :id").SetInt32("id", HDD[0].ID).ExecuteUpdate();
+                                session.CreateQuery("delete from TerminalSyncMap WHERE ID = :id").SetInt32("id", HDD[0].ID).ExecuteUpdate();
                             }
                         }
                     }
@@ -120,7 +120,6 @@ namespace AccessManagerCore
 			finally
             {
 				session.Close();
-				m_SessionFactory.Close();
 			}
 			return false;
 		}      
@@ -160,7 +159,6 @@ namespace AccessManagerCore
 			finally
             {
 				session.Close();
-				m_SessionFactory.Close();
 			}
 		}
 		   
@@ -196,7 +194,6 @@ namespace AccessManagerCore
 			finally
             {
 				session.Close();
-				m_SessionFactory.Close();
 			}
 		}
 		   
@@ -233,7 +230,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    m_SessionFactory.Close();
                 }
 			}
 		}
@@ -283,7 +279,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return _id;
         }
@@ -320,7 +315,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -352,7 +346,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -379,7 +372,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -407,7 +399,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return null;
         }  
@@ -435,7 +426,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
             return null;
         }        
@@ -470,7 +460,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -513,7 +502,6 @@ namespace AccessManagerCore
 			finally
             {
 				session.Close();
-				m_SessionFactory.Close();
 			}
 		}        
 
@@ -581,7 +569,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -641,7 +628,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -692,7 +678,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 	}   

@@ -50,8 +50,11 @@ namespace AccessManagerCore.Tasks
                 }
 
                 string dumpFile = dumpDir + "\\" + terminalID + ".tgz";
-                Directory.SetCurrentDirectory(dumpDir);
-                myPackage.CreateTar(dumpFile, ".\\" + terminalID);
+                lock (typeof(Directory))
+                {
+                    Directory.SetCurrentDirectory(dumpDir);
+                    myPackage.CreateTar(dumpFile, ".\\" + terminalID);
+                }
                 SyncDBMap package = new SyncDBMap();
                 package.TerminalID = terminalID;
                 package.SyncDBType = SyncType.USER_SYNC;

@@ -49,10 +49,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    // Closing the factory after every call makes the factory unusable for any
-                    // later operation. When the factory is the shared nHibernateSession one, this
-                    // affects every other user of it.
-                    m_SessionFactory.Close();
                 }
             } //using session
         }
@@ -85,7 +81,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    m_SessionFactory.Close();
                 }
             } //using session
         }
@@ -118,7 +113,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    m_SessionFactory.Close();
                 }
             } //using session
         }
@@ -154,7 +148,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    m_SessionFactory.Close();
                 }
             } //using session
             return null;

@@ -11,7 +11,7 @@ namespace AccessManagerCore
 {
     /// <summary>
     /// Data access for shifts, shift assignments and shift reports. Each method opens its own
-    /// session and closes both the session and the factory when it finishes.
+    /// session and closes it when it finishes.
     /// </summary>
     public class ShiftDAO : BaseDAO
     {
@@ -77,9 +77,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                // The shared factory is closed after every call, so each later call depends on
-                // OpenSession still working after Close.
-                m_SessionFactory.Close();
             }
         }
 
@@ -124,7 +121,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
 
         }
@@ -169,7 +165,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -223,7 +218,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
 
             return iL;
@@ -275,7 +269,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
 
             return iL;
@@ -330,7 +323,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
 
             return iL;
@@ -383,7 +375,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
 
             return retVal;
@@ -442,7 +433,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
 
             return lESM;
@@ -582,7 +572,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
 
         }
@@ -618,7 +607,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
         }
         #endregion
@@ -692,7 +680,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -782,7 +769,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -810,7 +796,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
 
             return iL;
@@ -846,7 +831,6 @@ namespace AccessManagerCore
             finally
             {
                 s.Close();
-                m_SessionFactory.Close();
             }
 
             return tESM;

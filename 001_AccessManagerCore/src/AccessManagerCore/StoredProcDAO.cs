@@ -56,7 +56,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -81,7 +80,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -104,7 +102,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -127,7 +124,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -157,7 +153,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -186,7 +181,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
     }

@@ -81,9 +81,6 @@ namespace AccessManagerCore
             finally
             {
                 nSession.Close();
-                // Closing the factory here means this DAO instance cannot open another session
-                // afterwards. Every public method here does the same.
-                this.m_SessionFactory.Close();
 
             }
         }
@@ -116,7 +113,6 @@ namespace AccessManagerCore
             finally
             {
                 nSession.Close();
-                this.m_SessionFactory.Close();
 
             }
         }
@@ -158,7 +154,6 @@ namespace AccessManagerCore
             finally
             {
                 nSession.Close();
-                this.m_SessionFactory.Close();
 
             }
         }
@@ -191,7 +186,6 @@ namespace AccessManagerCore
             finally
             {
                 nSession.Close();
-                this.m_SessionFactory.Close();
 
             }
         }
@@ -225,7 +219,6 @@ namespace AccessManagerCore
             finally
             {
                 nSession.Close();
-                this.m_SessionFactory.Close();
 
             }
             return pNewSync;
@@ -255,7 +248,6 @@ namespace AccessManagerCore
             finally
             {
                 nSession.Close();
-                this.m_SessionFactory.Close();
 
             }
             return pNewSync;
@@ -293,7 +285,6 @@ namespace AccessManagerCore
             finally
             {
                 nSession.Close();
-                this.m_SessionFactory.Close();
 
             }
             return pNewSync;
@@ -447,13 +438,19 @@ namespace AccessManagerCore
                 string dumpFile = dumpDir + "\\" + pTerminalID + ".tgz";
 
                 // CreateTar gets a relative path, so the working directory has to be the dump
-                // folder first. This setting is process-wide and is only restored on success.
-                Directory.SetCurrentDirectory (dumpDir);
-
-                myPackage.CreateTar(dumpFile, ".\\" + pTerminalID);
-                BaseDAO.Log.Info("path " + dumpFile);
-                SQLDumpPackage = myPackage.FileToByteArray(dumpFile);
-                Directory.SetCurrentDirectory(tmpPath);
+                // folder first. This setting is process-wide: one package at a time changes it,
+                // and it is restored whether or not the tar is made.
+                lock (typeof(Directory))
+                {
+                    Directory.SetCurrentDirectory (dumpDir);
+                    try
+                    {
+                        myPackage.CreateTar(dumpFile, ".\\" + pTerminalID);
+                        BaseDAO.Log.Info("path " + dumpFile);
+                        SQLDumpPackage = myPackage.FileToByteArray(dumpFile);
+                    }
+                    finally { Directory.SetCurrentDirectory(tmpPath); }
+                }
             }
             catch (Exception ex1)
             {

@@ -467,7 +467,7 @@ namespace AccessManagerCore
                     DataTable dt = new DataTable();
                     conn.Open();
                     da.Fill(dt);
-                    if (dt.Rows.Count >= 0)
+                    if (dt.Rows.Count > 0)
                     {
                         pMap.Culture = dt.Rows[0]["DRADEREX_Culture"].ToString();
                         pMap.Server = dt.Rows[0]["DRADEREX_Server"].ToString();

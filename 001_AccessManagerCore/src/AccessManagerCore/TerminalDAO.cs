@@ -61,7 +61,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
 
@@ -97,7 +96,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
             return null;
         }
@@ -133,7 +131,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
             return null;
         }
@@ -444,7 +441,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
 
@@ -510,7 +506,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         private void getSyncInfoObj_SendUSerID(string pTerminalID, SyncType pSyncType, ref SyncInfoObj pSyncObj)
@@ -556,7 +551,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         private void getSyncInfoObj_Dept(string pTerminalID, SyncType pSyncType, ref SyncInfoObj pSyncObj)
@@ -614,7 +608,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         private void getSyncInfoObj_Groups(string pTerminalID, SyncType pSyncType, ref SyncInfoObj pSyncObj)
@@ -670,7 +663,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         private void getSyncInfoObj_Trigger(string pTerminalID, SyncType pSyncType, ref SyncInfoObj pSyncObj)
@@ -728,7 +720,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         private void getSyncInfoObj_Bell(string pTerminalID, SyncType pSyncType, ref SyncInfoObj pSyncObj)
@@ -784,7 +775,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         private void getSyncInfoObj_Door(string pTerminalID, SyncType pSyncType, ref SyncInfoObj pSyncObj)
@@ -842,7 +832,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         private void getSyncInfoObj_Holiday(string pTerminalID, SyncType pSyncType, ref SyncInfoObj pSyncObj)
@@ -898,7 +887,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
 
@@ -932,7 +920,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
 
@@ -987,7 +974,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
 
@@ -1020,7 +1006,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
 
@@ -1056,7 +1041,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
 
@@ -1117,7 +1101,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         //this is for registration use
@@ -1160,7 +1143,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         //this is for registration use
@@ -1211,7 +1193,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         //this is for registration use
@@ -1252,7 +1233,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
 
@@ -1297,7 +1277,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
         //this is for registration use
@@ -1320,7 +1299,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
 
@@ -1344,7 +1322,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
 
             return terminals;
@@ -1375,7 +1352,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
 
             return null;
@@ -1406,7 +1382,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
 
             return bRetVal;
@@ -1440,7 +1415,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
 
             return bRetVal;
@@ -1475,7 +1449,6 @@ namespace AccessManagerCore
             {
                 terminaldev = null;
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
 
             return false;
@@ -1517,7 +1490,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
 
             return retVal;
@@ -1542,7 +1514,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
 
             return ret;
@@ -1583,7 +1554,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
 
             return rVal;
@@ -1608,7 +1578,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
 
             return rVal;
@@ -1699,7 +1668,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                this.m_SessionFactory.Close();
             }
         }
     }

@@ -55,9 +55,6 @@ namespace AccessManagerCore
             {
                 transaction.Dispose();
                 session.Close();
-                // This closes the shared factory passed in at construction, not only the session,
-                // on every call, whether it succeeds or throws.
-                m_SessionFactory.Close();
             }
 
             return results;
@@ -99,7 +96,6 @@ namespace AccessManagerCore
             {
                 transaction.Dispose();
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return results;
@@ -140,7 +136,6 @@ namespace AccessManagerCore
             {
                 transaction.Dispose();
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -182,7 +177,7 @@ namespace AccessManagerCore
                     int deptID = deptList[0].DepartmentMap.DepartmentID;
                     // The department ID is an int, so concatenating it into the query cannot
                     // inject text, unlike the terminal ID which is bound as a parameter.
-                    q = session.CreateQuery("FROM TerminalDept WHERE DepartmentID=" + deptID);
+                    q = session.CreateQuery("FROM TerminalDept WHERE DepartmentMap.DepartmentID=" + deptID);
                     deptList = q.List<TerminalDept>();
                 }
             }
@@ -194,7 +189,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return deptList;
@@ -223,7 +217,7 @@ namespace AccessManagerCore
                 criteria.Add(Restrictions.Eq("TerminalID", td.TerminalID));
                 // td.DepartmentMap must be set; a null DepartmentMap throws here, before the
                 // session is opened.
-                criteria.Add(Restrictions.Eq("DeptID", td.DepartmentMap.DepartmentID));
+                criteria.Add(Restrictions.Eq("DepartmentMap.DepartmentID", td.DepartmentMap.DepartmentID));
                 IList<TerminalDept> depts = (IList<TerminalDept>)criteria.List<TerminalDept>();
                 if (depts != null && depts.Count > 0)
                 {
@@ -241,7 +235,6 @@ namespace AccessManagerCore
             {
                 transaction.Dispose();
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -283,7 +276,6 @@ namespace AccessManagerCore
             {
                 insertTerminalDept.Dispose();
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -323,7 +315,6 @@ namespace AccessManagerCore
             {
                 deleteTerminalDept.Dispose();
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             return result;

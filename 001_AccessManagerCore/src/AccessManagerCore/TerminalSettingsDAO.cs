@@ -8,8 +8,7 @@ namespace AccessManagerCore
 {
     /// <summary>
     /// Data access for terminal group settings. Every public method opens its own session and
-    /// closes the shared session factory in its finally block, so callers must not reuse the
-    /// factory after a call.
+    /// closes it in its finally block.
     /// </summary>
     public class TerminalSettingsDAO : BaseDAO
     {
@@ -114,9 +113,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    // Closing the factory here means this DAO instance cannot open another session
-                    // afterwards, unless the factory can be reopened.
-                    this.m_SessionFactory.Close();
                 }
             }
         }
@@ -153,7 +149,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
                 }
             }
         }
@@ -191,7 +186,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
                 }
 
             }
@@ -231,7 +225,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
                 }
 
             }
@@ -275,7 +268,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
 
                 }
 
@@ -310,7 +302,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
                 }
             }
 
@@ -342,7 +333,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
                 }
             }
 
@@ -375,7 +365,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
                 }
             }
 
@@ -408,7 +397,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
                 }
             }
 
@@ -464,7 +452,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
                 }
 
                 return retVal;
@@ -492,7 +479,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
                 }
 
                 return ret;
@@ -577,7 +563,6 @@ namespace AccessManagerCore
                 finally
                 {
                     session.Close();
-                    this.m_SessionFactory.Close();
 
                 }
 

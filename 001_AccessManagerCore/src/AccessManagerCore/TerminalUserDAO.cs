@@ -100,7 +100,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
         }
@@ -147,7 +146,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
            
         }
@@ -246,7 +244,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
         }
         /// <summary>
@@ -295,7 +292,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -320,7 +316,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -351,7 +346,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -384,7 +378,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -414,7 +407,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -449,7 +441,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
             return ataUserList;
@@ -481,7 +472,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -522,7 +512,6 @@ namespace AccessManagerCore
                 if(pSession!=null)
                 {
                     pSession.Close();
-                    m_SessionFactory.Close();
                 }
 
             }
@@ -569,7 +558,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -617,7 +605,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
             return result;
@@ -674,7 +661,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
 
@@ -707,7 +693,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
         }
         /// <summary>
@@ -748,7 +733,6 @@ namespace AccessManagerCore
             finally
             {
                 pSession.Close();
-                m_SessionFactory.Close();
             }
 
         }

@@ -14,7 +14,7 @@ namespace AccessManagerCore
 {
 	/// <summary>
 	/// Data access for terminal triggers, their schedules and the trigger sync queue. Each public
-	/// method opens its own session and closes it, along with the factory, before returning.
+	/// method opens its own session and closes it before returning.
 	/// </summary>
 	public class TriggerDAO:BaseDAO
 	{
@@ -38,8 +38,7 @@ namespace AccessManagerCore
         private void SyncToTerminal(ISession session, int trigID, Common.Sync_Status sync_stat, string terminalID)
         {
             List<TerminalSyncMap> TerminalSyncList = new List<TerminalSyncMap>();
-            // This uses local time, whereas ManualtriggerSyncToTerminal stamps its records in UTC.
-            DateTime dt = System.DateTime.Now;
+            DateTime dt = System.DateTime.Now.ToUniversalTime();
             IList<TriggerSyncMap> SyncList = new List<TriggerSyncMap>();
             TriggerSyncMap syncMap;
             IList<TriggerSyncMap> ulist;
@@ -152,7 +151,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 		
@@ -230,7 +228,6 @@ namespace AccessManagerCore
 			finally
 			{
 				session.Close();
-				m_SessionFactory.Close();
 			}
 			
 		}
@@ -264,7 +261,6 @@ namespace AccessManagerCore
 			finally
 			{
 				session.Close();
-				m_SessionFactory.Close();
 			}
 			
 		}
@@ -305,7 +301,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
            
         }
@@ -346,7 +341,6 @@ namespace AccessManagerCore
 			finally
 			{
 				session.Close();
-				m_SessionFactory.Close();
 			}
 		}
 				
@@ -377,7 +371,6 @@ namespace AccessManagerCore
 			finally
 			{
 				session.Close();
-				m_SessionFactory.Close();
 			}
 			
 		}
@@ -402,7 +395,6 @@ namespace AccessManagerCore
 			finally
 			{
 				session.Close();
-				m_SessionFactory.Close();
 			}
 		}
 
@@ -428,7 +420,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -470,7 +461,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -499,7 +489,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
 
             // This returns null rather than an empty list when nothing matches, so callers must
@@ -532,7 +521,6 @@ namespace AccessManagerCore
 			finally
 			{
 				session.Close();
-				m_SessionFactory.Close();
 			}
 			return null;
 		}
@@ -562,7 +550,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
            
         }
@@ -600,7 +587,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 
@@ -624,7 +610,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         /// <summary>
@@ -669,7 +654,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         /// <summary>
@@ -744,7 +728,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
         /// <summary>
@@ -802,7 +785,6 @@ namespace AccessManagerCore
             finally
             {
                 session.Close();
-                m_SessionFactory.Close();
             }
         }
 	}

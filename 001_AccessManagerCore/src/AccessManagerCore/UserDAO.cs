@@ -939,19 +939,19 @@ namespace AccessManagerCore
                         IList<UserSyncMap> lstUserSync = new List<UserSyncMap>();
                         IList<UserSyncMap> lstUserSync1 = new List<UserSyncMap>();
                         // Pending UPDATE and DELETE entries are cancelled before queuing NEW,
-                        // since the full add replaces them. RemoveUserSync deletes both the user
-                        // row and the terminal row.
+                        // since the full add replaces them. _RemoveUserSync deletes both the user
+                        // row and the terminal row, inside this transaction.
                         lstUserSync1 = getUserSync(userID, "UPDATE", terminalID);
                         if (lstUserSync1.Count > 0)
                         {
                             for (int i = 0; i <= lstUserSync1.Count - 1; i++)
-                                RemoveUserSync(lstUserSync1[i].ID);
+                                _RemoveUserSync(session, lstUserSync1[i].ID);
                         }
                         lstUserSync1 = getUserSync(userID, "DELETE", terminalID);
                         if (lstUserSync1.Count > 0)
                         {
                             for (int i = 0; i <= lstUserSync1.Count - 1; i++)
-                                RemoveUserSync(lstUserSync1[i].ID);
+                                _RemoveUserSync(session, lstUserSync1[i].ID);
                         }
                         lstUserSync = getUserSync(userID, "NEW", terminalID);
                         // A pending NEW already covers this add.
@@ -971,7 +971,7 @@ namespace AccessManagerCore
                         if (lstUserSync1.Count > 0)
                         {
                             for (int i = 0; i <= lstUserSync1.Count - 1; i++)
-                                RemoveUserSync(lstUserSync1[i].ID);
+                                _RemoveUserSync(session, lstUserSync1[i].ID);
                         }
 
                         lstUserSync1 = getUserSync(userID, "NEW", terminalID);
@@ -980,7 +980,7 @@ namespace AccessManagerCore
                         if (lstUserSync1.Count > 0)
                         {
                             for (int i = 0; i <= lstUserSync1.Count - 1; i++)
-                                RemoveUserSync(lstUserSync1[i].ID);
+                                _RemoveUserSync(session, lstUserSync1[i].ID);
                         }
                         else
                         {
@@ -1397,11 +1397,10 @@ namespace AccessManagerCore
                             foreach (TerminalDept tDept in terminals)
                             {
 
-                                // Each call commits the session's transaction. The first removal
-                                // therefore commits the queued DELETE entries.
                                 _DeleteUserFromTerminal(userID, tDept.TerminalID, session);
                             }
                             _DeleteUserFromTerminal(userID, terminalID, session);
+                            session.Transaction.Commit();
                         }
                     }
                     catch (Exception ex)
@@ -1560,8 +1559,7 @@ namespace AccessManagerCore
         }
 
         /// <summary>
-        /// Removes one assignment. The helper commits the session's transaction, so one must be
-        /// open.
+        /// Removes one assignment. Nothing is queued.
         /// </summary>
         public void DeleteUserFromTerminal(string terminalID, string userID)
         {
@@ -1609,7 +1607,7 @@ namespace AccessManagerCore
         }
 
         /// <summary>
-        /// Requires an open transaction on pSession, because this method commits it.
+        /// Bulk HQL delete of one assignment. The caller decides the transaction.
         /// </summary>
         private void _DeleteUserFromTerminal(string pUserID, string pTerminalID, ISession pSession)
         {
@@ -1618,7 +1616,6 @@ namespace AccessManagerCore
             q.SetParameter("userID", pUserID);
             q.SetParameter("terminalID", pTerminalID);
             q.ExecuteUpdate();
-            pSession.Transaction.Commit();
         }
 
         /// <summary>
@@ -2054,7 +2051,7 @@ namespace AccessManagerCore
                 if (pCriteria.hasFirstName) query.SetParameter("firstName", pCriteria.firstNameField + "%");
                 if (pCriteria.hasLastName) query.SetParameter("lastName", pCriteria.lastNameField + "%");
                 if (pCriteria.hasUserID) query.SetParameter("userID", pCriteria.userIDField + "%");
-                else if (pCriteria.hasPartialUserID) query.SetParameter("userID", "%" + pCriteria.userIDField + "%");
+                else if (pCriteria.hasPartialUserID) query.SetParameter("userID", "%" + pCriteria.partialUserIDField + "%");
 
                 // A pageSize of 0 or less returns every match. pageIndex is passed as the first
                 // row number, not as a page number.
@@ -3415,7 +3412,6 @@ namespace AccessManagerCore
                 TerminalDAO tmnlDAO = new TerminalDAO(nHibernateSession.Instance);
                 IList<TerminalMap> terminals = new List<TerminalMap>();
                 terminals = tmnlDAO.RetrieveAll<TerminalMap>(SessionAction.BeginAndEnd);
-                tmnlDAO.Dispose();
 
                 TerminalUserDAO terminalUserDAO = new TerminalUserDAO(nHibernateSession.Instance);
                 IList<TerminalUserMap> tUserMapList = new List<TerminalUserMap>();
@@ -3423,7 +3419,6 @@ namespace AccessManagerCore
                 foreach (TerminalMap terminalMap in terminals)
                 {
                     TerminalMap tMap = new TerminalMap();
-                    // tmnlDAO is disposed above but still used for each terminal lookup.
                     tMap = tmnlDAO.getTerminalByTerminalID(terminalMap.TerminalID);
                
                     int nMax = tMap.MaxUser;
@@ -3448,6 +3443,7 @@ namespace AccessManagerCore
                     }
                    
                 }
+                tmnlDAO.Dispose();
 
                 foreach (TerminalUserMap tUserMap in tUserMapList)
                 {

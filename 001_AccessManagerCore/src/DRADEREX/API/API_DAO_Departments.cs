@@ -61,11 +61,11 @@ namespace DRADEREX.API
 
             try
             {
+                string msg = "";
 
                 foreach (Department dept in pDeptlist)
                 {
                     DepartmentMap tDeptMap = tDAO.getDepartment(dept.DepartmentID);
-                    string msg = "";
                     // The new map is built before the lookup result is checked, so dept must
                     // produce a valid map in both branches.
                     DepartmentMap tNewDeptMap = dept.generateNewDepartmentMap();
@@ -96,7 +96,7 @@ namespace DRADEREX.API
                         // left unchanged.
                         if (pAddOrUpdate)
                         {
-                            if (tDAO.IsDepartmentNameExist(-1, tNewDeptMap.DepartmentName))
+                            if (tDAO.IsDepartmentNameExist(tDeptMap.DepartmentID, tNewDeptMap.DepartmentName))
                             {
                                 msg += string.Format("Duplicate Department Name:{0} ,Unable to Update", tNewDeptMap.DepartmentName);
                                 apiResponse.ResponseStatus = SVC_RESPONSE_STATUS.WARNING;
@@ -111,10 +111,9 @@ namespace DRADEREX.API
                     }                    
                 }
 
-                // This OK overwrites any earlier WARNING, and the per-item messages in msg are
-                // never returned.
-                apiResponse.ResponseStatus = SVC_RESPONSE_STATUS.OK;
-                apiResponse.Message = "Add/Update department sucessful";
+                // A WARNING from any item stays, and the per-item messages are returned.
+                if (apiResponse.ResponseStatus != SVC_RESPONSE_STATUS.WARNING) apiResponse.ResponseStatus = SVC_RESPONSE_STATUS.OK;
+                apiResponse.Message = msg == "" ? "Add/Update department sucessful" : msg;
             }
             catch (Exception ex)
             {
@@ -138,11 +137,11 @@ namespace DRADEREX.API
 
             try
             {
+                string msg = "";
 
                 foreach (Department dept in pDeptlist)
                 {
                     DepartmentMap tDeptMap = tDAO.getDepartment(dept.DepartmentID);
-                    string msg = "";
                     
                     if (tDeptMap != null)
                     {
@@ -150,7 +149,7 @@ namespace DRADEREX.API
                             // The map is updated before the duplicate check, so the check runs on
                             // the new name.
                             dept.UpdateDepartmentMapProps(ref tDeptMap);
-                            if (tDAO.IsDepartmentNameExist(-1, tDeptMap.DepartmentName))
+                            if (tDAO.IsDepartmentNameExist(tDeptMap.DepartmentID, tDeptMap.DepartmentName))
                             {
                                 msg += string.Format("Duplicate Department Name:{0} ,Unable to Update", tDeptMap.DepartmentName);
                                 apiResponse.ResponseStatus = SVC_RESPONSE_STATUS.WARNING;
@@ -169,13 +168,13 @@ namespace DRADEREX.API
                     else
                     {
                         msg += string.Format("Does not Exits Department ID:{0} ,Unable to Update", dept.DepartmentID);
+                        apiResponse.ResponseStatus = SVC_RESPONSE_STATUS.WARNING;
                     }
                 }
 
-                // The response is always OK with a fixed message once the loop completes, even if
-                // items were skipped.
-                apiResponse.ResponseStatus = SVC_RESPONSE_STATUS.OK;
-                apiResponse.Message = "Add/Update department sucessful";
+                // A WARNING from any item stays, and the per-item messages are returned.
+                if (apiResponse.ResponseStatus != SVC_RESPONSE_STATUS.WARNING) apiResponse.ResponseStatus = SVC_RESPONSE_STATUS.OK;
+                apiResponse.Message = msg == "" ? "Add/Update department sucessful" : msg;
             }
             catch (Exception ex)
             {
