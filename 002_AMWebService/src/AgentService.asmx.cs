@@ -398,6 +398,8 @@ namespace AMWebService
                         }
 
                     }
+                    // A newly stored log notifies its user by SMS and email where they are on.
+                    ProcessSMSandEmail(smsconfig, emailconfig, evtLog);
                     break;
 
                 }

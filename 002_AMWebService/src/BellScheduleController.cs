@@ -191,6 +191,7 @@ namespace AMWebService
             catch (Exception ex)
             {
                 Log.Error("BellSchedule2SQLite:" + ex.ToString());
+                throw;
             }
             finally
             {

@@ -202,7 +202,7 @@ namespace AMWebService
             else
             {
                 Log.Error("No department found");
-                m_dept.CleanDeptSync(AccessManagerCore.SyncType.USER_DELETE, terminalID);
+                m_dept.CleanDeptSync(AccessManagerCore.SyncType.DEPARTMENT_DELETE, terminalID);
                 return -1;
             }
 
@@ -239,6 +239,7 @@ namespace AMWebService
             catch (Exception ex)
             {
                 Log.Error("DumpDepartment2SQLite:" + ex.ToString());
+                throw;
             }
             finally
             {

@@ -130,6 +130,7 @@ namespace AMWebService
             catch (Exception ex)
             {
                 Log.Error("DoorSchedule2SQLite" + ex.ToString());
+                throw;
             }
             finally
             {

@@ -434,7 +434,7 @@ namespace AMWebService
                             }
 
                             sqlstmt = String.Format("INSERT INTO DB_ROLE_T(id, role, quickaccess, terminalID, roleName, roleDesc ) VALUES({0}, '{1}', '{2}', '{3}',\'Default\',\'Default\');\n",
-                                a_id, final_dayRole, new_grp_rights_list[0].QuickAccess ? "TRUE" : "FALSE", SqlEscape(terminalID));
+                                a_id, final_dayRole, tmp_grp_rights_list[0].QuickAccess ? "TRUE" : "FALSE", SqlEscape(terminalID));
 
                             sw.Write(sqlstmt);
                             // Builds the group's role list as ";id1;id2;" once the closing ';' is
@@ -450,9 +450,9 @@ namespace AMWebService
             }
             catch (Exception ex)
             {
-                // Errors are logged and not rethrown, so a partly written script can be left in
-                // the writer.
+                // Logged and rethrown, so a partly written script is not sent as the package.
                 Log.Error("DumpGroups2SQLite:" + ex.ToString());
+                throw;
             }
         }
 

@@ -459,10 +459,8 @@ namespace AMWebService
             user.firstName = umap.FirstName;
             user.lastName = umap.LastName;
             user.otherName = umap.OtherName;
-            if (string.IsNullOrEmpty(umap.Password) == false)
-                user.password = umap.Password;
-            else
-                user.password = null;
+            // The stored password is not sent; status.password tells whether the user has one.
+            user.password = null;
             
             if (string.IsNullOrEmpty(umap.CardSN) == false)
                 user.cardsn = umap.CardSN;

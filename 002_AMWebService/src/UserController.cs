@@ -474,7 +474,7 @@ namespace AMWebService
                     {
                         Log.Info("copy fingerprint image");
                         Fingerprint fp = new Fingerprint();
-                        fp.image = new byte[userfpMap.FPTemplate.Length + 1];
+                        fp.image = new byte[userfpMap.FPTemplate.Length];
                         Array.Copy(userfpMap.FPTemplate, fp.image, userfpMap.FPTemplate.Length);
                         user.fingerprints[0] = fp;
                     }
@@ -494,7 +494,7 @@ namespace AMWebService
                 user.fingerprints = null;
             }
 
-            if (!String.IsNullOrEmpty(umap.Password))
+            if (!String.IsNullOrEmpty(umap.Message))
             {
                 user.message = umap.Message;
             }
@@ -1247,8 +1247,9 @@ namespace AMWebService
             }
             catch (Exception ex)
             {
-                // Any failure is only logged, so the script and files may be left partly written.
+                // Logged and rethrown, so a partly written script is not sent as the package.
                 Log.Error("DumpUser2SQLite:" + ex.ToString());
+                throw;
             }
             finally
             {

@@ -167,8 +167,8 @@ namespace AMWebService
 
             fixed (byte* pSrc = src, pDst = dst)
             {
-                byte* ps = pSrc;
-                byte* pd = pDst;
+                byte* ps = pSrc + srcIndex;
+                byte* pd = pDst + dstIndex;
                 // Loop over the count in blocks of 4 bytes, copying an integer (4 bytes) at a time: 
                 for (int i = 0; i < count / 4; i++)
                 {

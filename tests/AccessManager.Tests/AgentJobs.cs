@@ -40,6 +40,19 @@ namespace AccessManager.Tests
             Assert.Throws<SoapFault>(() => Call("log", new XElement("magic", "not-the-magic"), log));
             EventLogsMap stored = Stored("T-log").Single();
             Assert.Equal(new object[] { "A1", "OUT", new DateTime(2026, 3, 1, 8, 30, 0) }, new object[] { stored.UserID, stored.EventID, stored.TimeStamps });
+
+            // With SMS notification on, a new log writes its user's SMS file (the folder is the installer's).
+            var f = nHibernateSession.Instance.SessionFactory;
+            new UserDAO(f).Save(new UserSMS_EmailMap { UserID = "A-sms", UserHp = "5551234", UserMessage = "at the door", useSMS = true });
+            System.IO.Directory.CreateDirectory(AMWebService.Utility.smsFolder);
+            new ConfigDAO(f).Update(ConfigType.SMSversion, 1);
+            try
+            {
+                log.Element("userID").Value = "A-sms";
+                Assert.Equal("OK", Call("log", new XElement("magic", Magic), log));
+                Assert.Equal(new[] { "5551234,,,", "at the door" }, System.IO.File.ReadAllLines(AMWebService.Utility.smsFolder + "SMSA-sms.txt"));
+            }
+            finally { new ConfigDAO(f).Update(ConfigType.SMSversion, 0); }
         }
 
         [Fact]

@@ -64,9 +64,10 @@ namespace AccessManager.Tests
         public void AccountListsNeedAValidLogin()
         {
             Terminals.Register("T-fp");
-            new UserDAO(nHibernateSession.Instance.SessionFactory).Save(new UserMap { ID = 9501, UserID = "LIST-9501", Active = true }, false);
+            new UserDAO(nHibernateSession.Instance.SessionFactory).Save(new UserMap { ID = 9501, UserID = "LIST-9501", Active = true, Password = "4321" }, false);
             Assert.Contains(Soap.Call("SystemService", S, "GetDepartments", Account()).Descendants(), e => e.Name.LocalName == "departmentName" && e.Value == "Default");
-            Assert.Contains(Soap.Call("SystemService", S, "GetUsers", Account()).Descendants(), e => e.Name.LocalName == "userID" && e.Value == "LIST-9501");
+            var listed = Soap.Call("SystemService", S, "GetUsers", Account()).Descendants().Where(e => e.Name.LocalName == "User");
+            Assert.DoesNotContain(listed.Single(u => u.Elements().Any(e => e.Name.LocalName == "userID" && e.Value == "LIST-9501")).Elements(), e => e.Name.LocalName == "password" && e.Value == "4321");
             Assert.Contains(Soap.Call("SystemService", S, "GetSystemFPType", Account()).Descendants(), e => e.Value == "FAM");
             Assert.Throws<SoapFault>(() => Soap.Call("SystemService", S, "GetDepartments", Account("wrong")));
             Assert.Throws<SoapFault>(() => Soap.Call("SystemService", S, "GetUsers", Account("wrong")));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -101,12 +102,17 @@ namespace AccessManager.Tests
             var user = new UserMap { ID = 9101, UserID = "pkg-9101", FirstName = "Grace", Active = true };
             user.AddDept(new UserDeptMap(0));
             new UserDAO(nHibernateSession.Instance.SessionFactory).Save(user, true);
+            var rights = new[] { false, true }.Select((quick, i) => new DRADEREX.API.AccessRight(new List<GroupRightsMap>()) { GroupID = 89, AccessID = i + 1, TerminalID = "T-pkg", QuickAccess = quick, AccessRightName = "Door" });
+            new DRADEREX.API.API_DAO_AccessGroups().AddAccessGroup(new List<DRADEREX.API.AccessGroup> { new DRADEREX.API.AccessGroup { GroupID = 89, GroupName = "Pkg group", DeptID = 0, GroupAccessRights = rights.ToArray() } });
 
             string sql = DumpOf(Call("getSyncDB", Id("T-pkg")));
             Assert.Contains("'PKG-9101'", sql);
             Assert.Contains("INSERT INTO DB_EMPLOYEEDEPT_T (DepartmentID, DeptShortDesc, DeptLongDesc, RoleID) VALUES(0, 'Default'", sql);
             System.Threading.Thread.Sleep(1100); // a package's folder is named by the second
-            Assert.Contains("'PKG-9101'", DumpOf(Call("getUpdateSyncDB", Id("T-pkg"), Soap.Arg("lastsync", "GET-SYNCDB"))));
+            sql = DumpOf(Call("getUpdateSyncDB", Id("T-pkg"), Soap.Arg("lastsync", "GET-SYNCDB")));
+            Assert.Contains("'PKG-9101'", sql);
+            Assert.Matches(@"VALUES\(1, '[^']*', 'FALSE', 'T-pkg'", sql); // each access right keeps its own quick access
+            Assert.Matches(@"VALUES\(2, '[^']*', 'TRUE', 'T-pkg'", sql);
         }
 
         static string DumpOf(string base64)

@@ -27,16 +27,18 @@ namespace AccessManager.Tests
         {
             Terminals.Register("T-u1");
             Terminals.Register("T-u2");
+            XElement noPassword = User(502, "U502");
+            noPassword.Element("password").Value = "";
             Assert.Equal("OK", Call("sendUsers", Id("T-u1"), Soap.Arg("lastsync", "USER-ADD"),
-                Soap.Arg("users", new object[] { User(501, "U501", Template), User(502, "U502") })));
+                Soap.Arg("users", new object[] { User(501, "U501", Template), noPassword })));
 
             Assert.Equal("USER-ADD", Call("synchronize", Id("T-u2")));
             XElement[] users = Get("getUsers", "T-u2", "USER-ADD");
             XElement u501 = users.Single(u => u.Child("userID").Value == "U501");
             Assert.Equal("First 501", u501.Child("firstName").Value);
             Assert.Equal("USERADMIN", u501.Child("adminLevel").Value);
-            Assert.Equal(Template, Convert.FromBase64String(u501.Child("fingerprints").Child("image").Value).Take(Template.Length));
-            Assert.Contains(users, u => u.Child("userID").Value == "U502");
+            Assert.Equal(Template, Convert.FromBase64String(u501.Child("fingerprints").Child("image").Value));
+            Assert.Equal("hello", users.Single(u => u.Child("userID").Value == "U502").Child("message").Value);
             Assert.DoesNotContain(Get("getUsers", "T-u1", "USER-ADD"), u => u.Child("userID").Value == "U501");
         }
 
@@ -75,6 +77,8 @@ namespace AccessManager.Tests
             Call("sendUsers", Id("T-d1"), Soap.Arg("lastsync", "USER-ADD"), Soap.Arg("users", User(601, "U601")));
             Assert.Contains(Get("getUsers", "T-d2", "USER-ADD"), u => u.Child("userID").Value == "U601");
             Assert.Equal("OK", Call("sendUsers", Id("T-d1"), Soap.Arg("lastsync", "USER-DELETE"), Soap.Arg("users", User(601, "U601"))));
+            Call("getDeleteDepartment", Id("T-d2")); // an empty department fetch leaves the user delete queued
+            Assert.Equal("USER-DELETE", Call("synchronize", Id("T-d2")));
             Assert.Equal("U601", Call("getDeleteUser", Id("T-d2")));
             Assert.Equal("", Call("getDeleteUser", Id("T-d1")));
             Assert.Null(new UserDAO(nHibernateSession.Instance.SessionFactory).getUser("U601"));

@@ -621,111 +621,117 @@ namespace AccessManagerCore
         }
         /// <summary>
         /// Reads the BELLSCHEDULE counter from RIDMap, stores the counter plus one, and returns
-        /// that new value. For example, a stored RID of 41 becomes 42 and 42 is returned. The read
-        /// and the write happen in separate steps, so two concurrent callers can receive the same
-        /// ID.
+        /// that new value. For example, a stored RID of 41 becomes 42 and 42 is returned.
         /// </summary>
         public override int GenerateID()
         {
-            int id = 0;
-            ISession session = m_SessionFactory.OpenSession();
-            try
+            // One caller at a time reads and advances the counter, so no two get the same ID.
+            lock (typeof(RIDMap))
             {
-                IQuery query = session.CreateQuery("FROM RIDMap WHERE table_type='BELLSCHEDULE' ");
-
-                query.SetMaxResults(1);
-                IList<RIDMap> keys = query.List<RIDMap>();
-
-
-                if (keys.Count > 0)
+                int id = 0;
+                ISession session = m_SessionFactory.OpenSession();
+                try
                 {
-                    id = Int32.Parse(keys[0].RID.ToString());
-                    id++;
+                    IQuery query = session.CreateQuery("FROM RIDMap WHERE table_type='BELLSCHEDULE' ");
+
+                    query.SetMaxResults(1);
+                    IList<RIDMap> keys = query.List<RIDMap>();
+
+
+                    if (keys.Count > 0)
+                    {
+                        id = Int32.Parse(keys[0].RID.ToString());
+                        id++;
+                    }
+
+                    RIDMap key;
+
+                    using (session.BeginTransaction())
+                    {
+                        try
+                        {
+                            // keys[0] is read without a count check. If the BELLSCHEDULE row is
+                            // missing, this throws, and the exception is logged and rethrown.
+                            key = keys[0];
+                            key.RID = id;
+                            session.Update(key);
+                            session.Transaction.Commit();
+                        }
+                        catch (Exception ex)
+                        {
+                            session.Transaction.Rollback();
+                            throw ex;
+                        }
+                    }
+
+
+                }
+                catch (Exception e)
+                {
+                    Log.Error("BellScheduleDAO GenerateID() ERROR:" + e.ToString());
+                    throw e;
+                }
+                finally
+                {
+                    session.Close();
                 }
 
-                RIDMap key;
-
-                using (session.BeginTransaction())
-                {
-                    try
-                    {
-                        // keys[0] is read without a count check. If the BELLSCHEDULE row is
-                        // missing, this throws, and the exception is logged and rethrown.
-                        key = keys[0];
-                        key.RID = id;
-                        session.Update(key);
-                        session.Transaction.Commit();
-                    }
-                    catch (Exception ex)
-                    {
-                        session.Transaction.Rollback();
-                        throw ex;
-                    }
-                }
-
-
+                return id;
             }
-            catch (Exception e)
-            {
-                Log.Error("BellScheduleDAO GenerateID() ERROR:" + e.ToString());
-                throw e;
-            }
-            finally
-            {
-                session.Close();
-            }
-
-            return id;
         }
         private int GenerateNewBellID()
         {
-            int id = 0;
-            ISession session = m_SessionFactory.OpenSession();
-            try
+            // One caller at a time reads and advances the counter, so no two get the same ID.
+            lock (typeof(RIDMap))
             {
-                IQuery query = session.CreateQuery("FROM RIDMap WHERE table_type='BELLSCHEDULE' ");
-
-                query.SetMaxResults(1);
-                IList<RIDMap> keys = query.List<RIDMap>();
-
-
-                if (keys.Count > 0)
+                int id = 0;
+                ISession session = m_SessionFactory.OpenSession();
+                try
                 {
-                    id = Int32.Parse(keys[0].RID.ToString());
-                    id++;
+                    IQuery query = session.CreateQuery("FROM RIDMap WHERE table_type='BELLSCHEDULE' ");
+
+                    query.SetMaxResults(1);
+                    IList<RIDMap> keys = query.List<RIDMap>();
+
+
+                    if (keys.Count > 0)
+                    {
+                        id = Int32.Parse(keys[0].RID.ToString());
+                        id++;
+                    }
+
+                    RIDMap key;
+
+                    using (session.BeginTransaction())
+                    {
+                        try
+                        {
+                            key = keys[0];
+                            key.RID = id;
+                            session.Update(key);
+                            session.Transaction.Commit();
+                        }
+                        catch (Exception ex)
+                        {
+                            session.Transaction.Rollback();
+                            throw ex;
+                        }
+                    }
+
+
+                }
+                catch (Exception e)
+                {
+                    Log.Error("BellScheduleDAO GenerateID() ERROR:" + e.ToString());
+                    throw e;
+                }
+                finally
+                {
+                    session.Close();
                 }
 
-                RIDMap key;
-
-                using (session.BeginTransaction())
-                {
-                    try
-                    {
-                        key = keys[0];
-                        key.RID = id;
-                        session.Update(key);
-                        session.Transaction.Commit();
-                    }
-                    catch (Exception ex)
-                    {
-                        session.Transaction.Rollback();
-                        throw ex;
-                    }
-                }
-
-
+                return id;
             }
-            catch (Exception e)
-            {
-                Log.Error("BellScheduleDAO GenerateID() ERROR:" + e.ToString());
-                throw e;
-            }
-            finally
-            {
-                session.Close();
-            }
-
-            return id;
         }
 
         /// <summary>

@@ -606,11 +606,11 @@ namespace AccessManagerCore
                 {
                     if (pCriteria.useUTCTime)
                     {
-                        strDateTimeRange = "log.TimeStamps >= '" + pCriteria.StartTime.ToString() + "' AND TimeStamps <= '" + pCriteria.EndTime.ToString() + "'";
+                        strDateTimeRange = "log.TimeStamps between :startTime AND :endTime";
                     }
                     else
                     {
-                        strDateTimeRange = "log.LocalTimeStamps >= '" + pCriteria.StartTime.ToString() + "' AND LocalTimeStamps <= '" + pCriteria.EndTime.ToString() + "'";
+                        strDateTimeRange = "log.LocalTimeStamps between :startTime AND :endTime";
                     }
                 }
 
@@ -649,6 +649,11 @@ namespace AccessManagerCore
 
                 IQuery query = session.CreateQuery(strQuery);
                 SetEventLogsCriteriaParameters(query, pCriteria);
+                if (pCriteria.hasDate)
+                {
+                    query.SetParameter("startTime", pCriteria.StartTime);
+                    query.SetParameter("endTime", pCriteria.EndTime);
+                }
                 
                 // COUNT(*) comes back as a 64-bit value. Convert.ToInt32 throws OverflowException
                 // above int.MaxValue.
@@ -845,7 +850,7 @@ namespace AccessManagerCore
                 // end date, or the reverse, searches every date.
                 if (pStartDate.HasValue && pEndDate.HasValue)
                 {
-                    strDateTimeRange = "log.TimeStamps >= '" + pStartDate.ToString() + "' AND TimeStamps <= '" + pEndDate.ToString() + "'";
+                    strDateTimeRange = "log.TimeStamps between :startTime AND :endTime";
                 }
                 else
                 {
@@ -865,6 +870,11 @@ namespace AccessManagerCore
 
                 IQuery query = session.CreateQuery(strQuery);
                 SetSearchOptionParameters(query, pUserID, pUserName, pFirstName, pTerminalSN, pDepartment, pEvent);
+                if (pStartDate.HasValue && pEndDate.HasValue)
+                {
+                    query.SetParameter("startTime", pStartDate.Value);
+                    query.SetParameter("endTime", pEndDate.Value);
+                }
 
                 evtcount = Convert.ToInt32(query.UniqueResult());
 

@@ -52,7 +52,7 @@ namespace AccessManagerCore
                     Common.CopyFile(SOURCE_LOCALDB_TXT, LOCALDB_TXT);
                 }
                 StreamReader sr = new StreamReader(LOCALDB_TXT);
-                chk = sr.ReadToEnd();
+                chk = sr.ReadToEnd().Trim();
                 sr.Close();
                 if (String.IsNullOrEmpty(chk.Trim()))
                 {

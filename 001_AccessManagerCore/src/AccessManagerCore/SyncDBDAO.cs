@@ -812,7 +812,7 @@ namespace AccessManagerCore
                                 }
 
                                 queryString = string.Format("INSERT INTO DB_ROLE_T(id, role, quickaccess, terminalID, roleName, roleDesc ) VALUES({0}, '{1}', '{2}', '{3}','Default','Default');\n",
-                                    id2, roleAsString, sqlResult[0].QuickAccess ? "TRUE" : "FALSE", SqlText(terminalID));
+                                    id2, roleAsString, accessRights[0].QuickAccess ? "TRUE" : "FALSE", SqlText(terminalID));
                                 sw.Write(queryString);
                                 // Builds the group's role list in the form ";id;id;" once the
                                 // closing ";" is added below, matching the ";0;" form used for

@@ -642,9 +642,9 @@ namespace AccessManagerCore
                     case "HbaC":
                         _SC = true; _CardType = TERMINAL_CARDTYPE.CEPAS; _CAM = true; break;
                     case "SH2M":
-                        _ALLKEY = true; _SC = true; _CardType = TERMINAL_CARDTYPE.MIFARE; break;
-                    case "SH2Ma":
                         _SC = true; _CardType = TERMINAL_CARDTYPE.MIFARE; break;
+                    case "SH2Ma":
+                        _ALLKEY = true; _SC = true; _CardType = TERMINAL_CARDTYPE.MIFARE; break;
                     case "SH2i":
                         _SC = true; _CardType = TERMINAL_CARDTYPE.HID_ICLASS; break;
                     case "SH2ia":

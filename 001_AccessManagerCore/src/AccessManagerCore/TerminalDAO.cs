@@ -392,10 +392,13 @@ namespace AccessManagerCore
                     case SyncType.TRIGGERS_SYNC:
                         break;
                     case SyncType.HOLIDAYS_ADD:
+                        table_name = "HolidaySyncMap";
                         break;
                     case SyncType.HOLIDAYS_UPDATE:
+                        table_name = "HolidaySyncMap";
                         break;
                     case SyncType.HOLIDAYS_DELETE:
+                        table_name = "HolidaySyncMap";
                         break;
                     case SyncType.HOLIDAYS_SYNC:
                         break;
@@ -414,7 +417,8 @@ namespace AccessManagerCore
                 // Each ID is deleted from the detail table and then from TerminalSyncMap with the
                 // same value. This assumes a detail row and its queue row share one ID, as the
                 // items built by getSyncInfoObj do for the setting and whole-table kinds. An empty
-                // array deletes nothing.
+                // array deletes nothing. All the deletes are committed together.
+                pSession.BeginTransaction();
                 for (int i = 0; i < pSyncID.Length; i++)
                 {
                     if (String.IsNullOrEmpty(table_name) == false)
@@ -428,10 +432,8 @@ namespace AccessManagerCore
                     deleteStartsyncHQL = string.Format("DELETE FROM TerminalSyncMap WHERE ID = {0}", pSyncID[i]);
                     NHibernate.IQuery qSmap = pSession.CreateQuery(deleteStartsyncHQL);
                     qSmap.ExecuteUpdate();
-
-                    // The commit runs once per ID, inside the loop.
-                    pSession.Transaction.Commit();
                 }
+                pSession.Transaction.Commit();
             }
             catch (Exception e)
             {

@@ -58,13 +58,13 @@ namespace AccessManagerCore
         public virtual System.Collections.Generic.ISet<TriggerTermScheduleMap> TriggerTermScheduleMap { get; set; }
 
         /// <summary>
-        /// Links the schedule back to this trigger and copies TriggerID into it, so TriggerID must
-        /// be set before schedules are added.
+        /// Links the schedule back to this trigger and copies this row's ID into it; a row not yet
+        /// saved gets its ID written to the schedule when the set is saved.
         /// </summary>
         public virtual void AddSchedule(TriggerTermScheduleMap pTriggerTerminalSchedule)
         {
             pTriggerTerminalSchedule.TriggerTermMap = this;
-            pTriggerTerminalSchedule.TriggerTerminalID = this.TriggerID;
+            pTriggerTerminalSchedule.TriggerTerminalID = this.ID;
             this.TriggerTermScheduleMap.Add(pTriggerTerminalSchedule);
         }
 

@@ -2113,41 +2113,38 @@ namespace AccessManagerCore
                 if (pCriteria.hasFirstName) { searchString = searchString + " AND user.FirstName LIKE :firstName"; }
                 if (pCriteria.hasOtherName) { searchString = searchString + " AND user.OtherName LIKE :otherName"; }
 
-                // Only when all three of department, group and shift are set does this block do
-                // nothing. Then the ID filters are ignored and the plain user query stays.
-                if ((!pCriteria.hasDeptID) || (!pCriteria.hasGroupID) || (!pCriteria.hasShiftID))
+                // First match wins: dept+shift, group+shift, dept, shift, group; with none set
+                // the plain user query stays.
+                if ((pCriteria.hasDeptID) && (pCriteria.hasShiftID))
                 {
-                        if ((pCriteria.hasDeptID) && (pCriteria.hasShiftID))
-                        {
-                            // These queries end without the "1=1" of the plain query, and
-                            // searchString begins with " AND", so appending it still gives valid
-                            // HQL.
-                            hql = string.Format("FROM UserMap user inner join user.UserDeptMap depts " +
-                                "  inner join user.UserShiftMap shift " +
-                                " WHERE  depts.DeptID={0} AND " +
-                                "  shift.ShiftID={1}", pCriteria.departmentIDField, pCriteria.shiftIDField);
-                        }
-                        else if ((pCriteria.hasGroupID) && (pCriteria.hasShiftID))
-                        {
-                            hql = string.Format("FROM UserMap user inner join user.UserGroupMap grps " +
-                                    "inner join user.UserShiftMap shift" +
-                                    " WHERE  grps.GroupID={0} AND shift.ShiftID={1}", pCriteria.groupIDField, pCriteria.shiftIDField);
-                        }
-                        else if ((pCriteria.hasDeptID))
-                        {
-                            hql = string.Format("FROM UserMap user inner join user.UserDeptMap depts " +
-                                " WHERE  depts.DeptID={0}", pCriteria.departmentIDField);
-                        }
-                        else if ((pCriteria.hasShiftID))
-                        {
-                            hql = string.Format("FROM UserMap user inner join user.UserShiftMap shift " +
-                                " WHERE  shift.ShiftID={0}", pCriteria.shiftIDField);
-                        }
-                        else if ((pCriteria.hasGroupID))
-                        {
-                            hql = string.Format("FROM UserMap user inner join user.UserGroupMap grps " +
-                                " WHERE  grps.GroupID={0}", pCriteria.groupIDField);
-                        }
+                    // These queries end without the "1=1" of the plain query, and
+                    // searchString begins with " AND", so appending it still gives valid
+                    // HQL.
+                    hql = string.Format("FROM UserMap user inner join user.UserDeptMap depts " +
+                        "  inner join user.UserShiftMap shift " +
+                        " WHERE  depts.DeptID={0} AND " +
+                        "  shift.ShiftID={1}", pCriteria.departmentIDField, pCriteria.shiftIDField);
+                }
+                else if ((pCriteria.hasGroupID) && (pCriteria.hasShiftID))
+                {
+                    hql = string.Format("FROM UserMap user inner join user.UserGroupMap grps " +
+                            "inner join user.UserShiftMap shift" +
+                            " WHERE  grps.GroupID={0} AND shift.ShiftID={1}", pCriteria.groupIDField, pCriteria.shiftIDField);
+                }
+                else if ((pCriteria.hasDeptID))
+                {
+                    hql = string.Format("FROM UserMap user inner join user.UserDeptMap depts " +
+                        " WHERE  depts.DeptID={0}", pCriteria.departmentIDField);
+                }
+                else if ((pCriteria.hasShiftID))
+                {
+                    hql = string.Format("FROM UserMap user inner join user.UserShiftMap shift " +
+                        " WHERE  shift.ShiftID={0}", pCriteria.shiftIDField);
+                }
+                else if ((pCriteria.hasGroupID))
+                {
+                    hql = string.Format("FROM UserMap user inner join user.UserGroupMap grps " +
+                        " WHERE  grps.GroupID={0}", pCriteria.groupIDField);
                 }
 
                 string orderString = "";
@@ -2292,45 +2289,42 @@ namespace AccessManagerCore
                 int i = 0;
                 string query = "";
                 // Precedence, first match wins: dept+shift, group+shift, dept, shift, group,
-                // fingerprint type, no filter. When all three IDs are set, query stays empty.
-                if ((!pCriteria.hasDeptID) || (!pCriteria.hasGroupID) || (!pCriteria.hasShiftID))
+                // fingerprint type, no filter.
+                if ((pCriteria.hasDeptID) && (pCriteria.hasShiftID))
                 {
-                    if ((pCriteria.hasDeptID) && (pCriteria.hasShiftID))
-                    {
-                        query = string.Format("select count(*) FROM UserMap user inner join user.UserDeptMap depts " +
-                                "  inner join user.UserShiftMap shift " +
-                                " WHERE  depts.DeptID={0} AND " +
-                                "  shift.ShiftID={1}", pCriteria.departmentIDField, pCriteria.shiftIDField);
-                    }
-                    else if ((pCriteria.hasGroupID) && (pCriteria.hasShiftID))
-                    {
-                        query = string.Format("select count(*) FROM UserMap user inner join user.UserGroupMap grps " +
-                                "inner join user.UserShiftMap shift" +
-                                " WHERE  grps.GroupID={0} AND shift.ShiftID={1}", pCriteria.groupIDField, pCriteria.shiftIDField);
-                    }
-                    else if ((pCriteria.hasDeptID))
-                    {
-                        query = string.Format("select count(*) FROM UserMap user inner join user.UserDeptMap depts " +
-                            " WHERE  depts.DeptID={0}", pCriteria.departmentIDField);
-                    }
-                    else if ((pCriteria.hasShiftID))
-                    {
-                        query = string.Format("select count(*) FROM UserMap user inner join user.UserShiftMap shift " +
-                            " WHERE  shift.ShiftID={0}", pCriteria.shiftIDField);
-                    }
-                    else if ((pCriteria.hasGroupID))
-                    {
-                        query = string.Format("select count(*) FROM UserMap user inner join user.UserGroupMap grps " +
-                            " WHERE  grps.GroupID={0}", pCriteria.groupIDField);
-                    }
-                      else if (pCriteria.hasFPType)
-                    {
-                        query = string.Format("select count(*) FROM UserMap user inner join user.UserFPMap UserFPMap FP WHERE FP.UserID = user.UserID AND {0}", FPType);
-                    }
-                    else
-                    {
-                        query = "select count(*) from UserMap user WHERE 1=1";
-                    }
+                    query = string.Format("select count(*) FROM UserMap user inner join user.UserDeptMap depts " +
+                            "  inner join user.UserShiftMap shift " +
+                            " WHERE  depts.DeptID={0} AND " +
+                            "  shift.ShiftID={1}", pCriteria.departmentIDField, pCriteria.shiftIDField);
+                }
+                else if ((pCriteria.hasGroupID) && (pCriteria.hasShiftID))
+                {
+                    query = string.Format("select count(*) FROM UserMap user inner join user.UserGroupMap grps " +
+                            "inner join user.UserShiftMap shift" +
+                            " WHERE  grps.GroupID={0} AND shift.ShiftID={1}", pCriteria.groupIDField, pCriteria.shiftIDField);
+                }
+                else if ((pCriteria.hasDeptID))
+                {
+                    query = string.Format("select count(*) FROM UserMap user inner join user.UserDeptMap depts " +
+                        " WHERE  depts.DeptID={0}", pCriteria.departmentIDField);
+                }
+                else if ((pCriteria.hasShiftID))
+                {
+                    query = string.Format("select count(*) FROM UserMap user inner join user.UserShiftMap shift " +
+                        " WHERE  shift.ShiftID={0}", pCriteria.shiftIDField);
+                }
+                else if ((pCriteria.hasGroupID))
+                {
+                    query = string.Format("select count(*) FROM UserMap user inner join user.UserGroupMap grps " +
+                        " WHERE  grps.GroupID={0}", pCriteria.groupIDField);
+                }
+                  else if (pCriteria.hasFPType)
+                {
+                    query = string.Format("select count(*) FROM UserMap user, UserFPMap FP WHERE FP.UserID = user.UserID AND {0}", FPType);
+                }
+                else
+                {
+                    query = "select count(*) from UserMap user WHERE 1=1";
                 }
 
                // Unused filters are "1=1", so this string always has three AND-joined clauses.

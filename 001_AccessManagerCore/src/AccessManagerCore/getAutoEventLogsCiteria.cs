@@ -34,10 +34,11 @@ namespace AccessManagerCore
         public getAutoEventLogsCiteria()
         {
             int _Day, _Month, _Year;
+            System.DateTime _Now = System.DateTime.Now;
 
-            _Day = System.DateTime.Now.Day;
-            _Month = System.DateTime.Now.Month;
-            _Year = System.DateTime.Now.Year;
+            _Day = _Now.Day;
+            _Month = _Now.Month;
+            _Year = _Now.Year;
             // For 5 March the default range is 5 March 00:00:00 to 23:59:59. These defaults do not
             // set hasDate, so callers go by hasDate rather than by the values.
             _StartTime = new DateTime(_Year, _Month, _Day, 0, 0, 0);

@@ -124,7 +124,8 @@ namespace AccessManagerCore
         /// </summary>
         private void Dispose()
         {
-            _SessionFactory.Dispose();
+            // A configure call that returned early left no factory to dispose.
+            if (_SessionFactory != null) _SessionFactory.Dispose();
             _SessionFactory = null;
             _nSession = null;
         }
@@ -357,10 +358,10 @@ namespace AccessManagerCore
                         if(RDatabasePort.Length == 0)
                         {
                             // This only fills in the default port 1521 when the stored port is
-                            // empty. Host and port written as "host:port" are split, but the
-                            // parsed IP is discarded and the full server string is still used as
-                            // HOST.
+                            // empty. Host and port written as "host:port" are split, and the
+                            // parsed host is used as HOST.
                             getIPandPort(RServerIP, out IP, out RDatabasePort, DATABASE_TYPE.ORACLE);
+                            RServerIP = IP;
                         }
 
                         props.Add("dialect", "NHibernate.Dialect.Oracle10gDialect");
@@ -524,6 +525,7 @@ namespace AccessManagerCore
                     {
                         string _ip;
                         getIPandPort(_RServerIP, out _ip, out _RDatabasePort, DATABASE_TYPE.ORACLE);
+                        _RServerIP = _ip;
                     }
 
                     props.Add("dialect", "NHibernate.Dialect.Oracle10gDialect");

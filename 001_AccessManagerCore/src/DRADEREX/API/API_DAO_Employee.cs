@@ -62,30 +62,37 @@ namespace DRADEREX.API
             
             String _message = "";
             
-            UserMap _userMap;
-            foreach (Employee _emp in pEmpList)
+            try
             {
-                _userMap = _dao.getUser(_emp.UserID);
-                if (_userMap != null)
+                UserMap _userMap;
+                foreach (Employee _emp in pEmpList)
                 {
-                    _message += String.Format("Add fail , User {0} already exist", _emp.UserID) + Environment.NewLine;
-                    continue;
-                }
-                else
-                {
-                    _userMap = _emp.generateUserMap();
-                    _userMap.ID = _dao.GenerateID();
-                    String _cardNo = _emp.CardNo;
-                    // If the card is already registered, the user is still saved but with an empty
-                    // CardSN, and no message is added.
-                    if (!String.IsNullOrEmpty(_cardNo) && _dao.UserCardExists(_userMap.UserID, _userMap.CardSN.Trim())) 
+                    _userMap = _dao.getUser(_emp.UserID);
+                    if (_userMap != null)
                     {
-                        _userMap.CardSN = "";
+                        _message += String.Format("Add fail , User {0} already exist", _emp.UserID) + Environment.NewLine;
+                        continue;
                     }
+                    else
+                    {
+                        _userMap = _emp.generateUserMap();
+                        _userMap.ID = _dao.GenerateID();
+                        String _cardNo = _emp.CardNo;
+                        // If the card is already registered, the user is still saved but with an empty
+                        // CardSN, and no message is added.
+                        if (!String.IsNullOrEmpty(_cardNo) && _dao.UserCardExists(_userMap.UserID, _userMap.CardSN.Trim())) 
+                        {
+                            _userMap.CardSN = "";
+                        }
 
-                    AppSettings _AppSetting = new AppSettings(nHibernateSession.Instance);
-                    _dao.Save(_userMap, _AppSetting.IsAutoSync);
+                        AppSettings _AppSetting = new AppSettings(nHibernateSession.Instance);
+                        _dao.Save(_userMap, _AppSetting.IsAutoSync);
+                    }
                 }
+            }
+            finally
+            {
+                _dao.Dispose();
             }
             _resp.Message = _message;
             return _resp;
@@ -102,84 +109,91 @@ namespace DRADEREX.API
             UserDAO _dao = new UserDAO(nHibernateSession.Instance);
             String _message = "";
             UserMap _userMap;
-            foreach (Employee _emp in pEmpList)
+            try
             {
-                _userMap = _dao.getUser(_emp.UserID);
-                bool _updateFlag = false;
-                bool _insertFlag = false;
-                switch (_emp.UpdateStatus)
+                foreach (Employee _emp in pEmpList)
                 {
-                    case UPDATE_TYPE.UPDATE:
-                        if(_userMap==null)
-                        {
-                            _message += String.Format("Update fail , User {0} does not exist", _emp.UserID) + Environment.NewLine;
-                            continue;
-                        }
-                        _updateFlag = true;
-                        break;
-
-                    case UPDATE_TYPE.ADDORUPDATE:
-                        if (_userMap == null)
-                        {
-                            _insertFlag = true;
-                        }
-                        else
-                        {
-                            _updateFlag = true;
-                        }
-                        break;
-                    case UPDATE_TYPE.ADD:
-                        if (_userMap != null)
-                        {
-                            _message += String.Format("Add fail , User {0} already exist", _emp.UserID) + Environment.NewLine;
-                            continue;
-                        }
-                        _insertFlag = true;
-                        break;
-                    case UPDATE_TYPE.UPDATEPARTIAL:
-                        if (_userMap == null)
-                        {
-                            _message += String.Format("Update fail , User {0} does not exist", _emp.UserID) + Environment.NewLine;
-                            continue;
-                        }
-                        _updateFlag = true;
-                        break;
-                    default:
-                        break;
-                }
-
-                if (_updateFlag)
-                {
-                    _emp.UpdateUserMapProps(ref _userMap);
-                    if (_emp.UpdateCriteria.Card)
+                    _userMap = _dao.getUser(_emp.UserID);
+                    bool _updateFlag = false;
+                    bool _insertFlag = false;
+                    switch (_emp.UpdateStatus)
                     {
+                        case UPDATE_TYPE.UPDATE:
+                            if(_userMap==null)
+                            {
+                                _message += String.Format("Update fail , User {0} does not exist", _emp.UserID) + Environment.NewLine;
+                                continue;
+                            }
+                            _updateFlag = true;
+                            break;
+
+                        case UPDATE_TYPE.ADDORUPDATE:
+                            if (_userMap == null)
+                            {
+                                _insertFlag = true;
+                            }
+                            else
+                            {
+                                _updateFlag = true;
+                            }
+                            break;
+                        case UPDATE_TYPE.ADD:
+                            if (_userMap != null)
+                            {
+                                _message += String.Format("Add fail , User {0} already exist", _emp.UserID) + Environment.NewLine;
+                                continue;
+                            }
+                            _insertFlag = true;
+                            break;
+                        case UPDATE_TYPE.UPDATEPARTIAL:
+                            if (_userMap == null)
+                            {
+                                _message += String.Format("Update fail , User {0} does not exist", _emp.UserID) + Environment.NewLine;
+                                continue;
+                            }
+                            _updateFlag = true;
+                            break;
+                        default:
+                            break;
+                    }
+
+                    if (_updateFlag)
+                    {
+                        _emp.UpdateUserMapProps(ref _userMap);
+                        if (_emp.UpdateCriteria.Card)
+                        {
+                            String _cardNo = _emp.CardNo;
+                            // CardSN is trimmed with no null check (UserMap stores a null card as
+                            // ""). The card is cleared when another registration already holds it.
+                            if (_dao.UserCardExists(_userMap.UserID, _userMap.CardSN.Trim()))
+                            {
+                                _userMap.CardSN = "";
+                            }
+                        }
+                        // Updates always pass true for the sync argument, while inserts use the
+                        // IsAutoSync setting.
+                        _dao.Update(_userMap, true);
+                    }
+                    else if (_insertFlag)
+                    {
+                        _userMap = _emp.generateUserMap();
+                        _userMap.ID = _dao.GenerateID();
+
                         String _cardNo = _emp.CardNo;
-                        // CardSN is trimmed with no null check. The card is cleared when another
-                        // registration already holds it.
-                        if (_dao.UserCardExists(_userMap.UserID, _userMap.CardSN.Trim()))
+                        if (!String.IsNullOrEmpty(_cardNo) && _dao.UserCardExists(_userMap.UserID, _userMap.CardSN.Trim()))
                         {
                             _userMap.CardSN = "";
                         }
-                    }
-                    // Updates always pass true for the sync argument, while inserts use the
-                    // IsAutoSync setting.
-                    _dao.Update(_userMap, true);
-                }
-                else if (_insertFlag)
-                {
-                    _userMap = _emp.generateUserMap();
-                    _userMap.ID = _dao.GenerateID();
 
-                    String _cardNo = _emp.CardNo;
-                    if (!String.IsNullOrEmpty(_cardNo) && _dao.UserCardExists(_userMap.UserID, _userMap.CardSN.Trim()))
-                    {
-                        _userMap.CardSN = "";
+                        AppSettings _AppSetting = new AppSettings(nHibernateSession.Instance);
+                        _dao.Save(_userMap, _AppSetting.IsAutoSync);
                     }
 
-                    AppSettings _AppSetting = new AppSettings(nHibernateSession.Instance);
-                    _dao.Save(_userMap, _AppSetting.IsAutoSync);
                 }
-
+            }
+            finally
+            {
+                _dao.Dispose();
             }
             _resp.Message = _message;
             return _resp;
@@ -218,6 +232,10 @@ namespace DRADEREX.API
                 _resp.ResponseStatus = SVC_RESPONSE_STATUS.ERROR;
                 _resp.Message = ex.ToString();
                 Log.Error(ex.ToString());
+            }
+            finally
+            {
+                _dao.Dispose();
             }
 
             return _resp;

@@ -30,13 +30,14 @@ namespace DRADEREX.API
                 {
                     retVal.Add(new Event_Log(eM));
                 }
-
-                // Only reached on success; on an exception the DAO is not disposed.
-                eD.Dispose();
             }
             catch (Exception ex)
             {
                 Log.Error(ex.ToString());
+            }
+            finally
+            {
+                eD.Dispose();
             }
 
             return retVal;

@@ -9,13 +9,13 @@ namespace DRADEREX.API
     [DataContract (Namespace = "http://vendor.example")]
     public enum DAY_OF_WEEK
     {
-        HOLIDAY = 0,
-        MONDAY = 1,
-        TUESDAY = 2,
-        WEDNESDAY = 3,
-        THURSDAY = 4,
-        FRIDAY = 5,
-        SATURDAY = 6,
-        SUNDAY = 7
+        [EnumMember]HOLIDAY = 0,
+        [EnumMember]MONDAY = 1,
+        [EnumMember]TUESDAY = 2,
+        [EnumMember]WEDNESDAY = 3,
+        [EnumMember]THURSDAY = 4,
+        [EnumMember]FRIDAY = 5,
+        [EnumMember]SATURDAY = 6,
+        [EnumMember]SUNDAY = 7
     }
 }
