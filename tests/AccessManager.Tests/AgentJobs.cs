@@ -45,6 +45,7 @@ namespace AccessManager.Tests
             var f = nHibernateSession.Instance.SessionFactory;
             new UserDAO(f).Save(new UserSMS_EmailMap { UserID = "A-sms", UserHp = "5551234", UserMessage = "at the door", useSMS = true });
             System.IO.Directory.CreateDirectory(AMWebService.Utility.smsFolder);
+            System.IO.File.Delete(AMWebService.Utility.smsFolder + "SMSA-sms.txt");
             new ConfigDAO(f).Update(ConfigType.SMSversion, 1);
             try
             {
