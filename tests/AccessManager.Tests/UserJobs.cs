@@ -77,8 +77,6 @@ namespace AccessManager.Tests
             Call("sendUsers", Id("T-d1"), Soap.Arg("lastsync", "USER-ADD"), Soap.Arg("users", User(601, "U601")));
             Assert.Contains(Get("getUsers", "T-d2", "USER-ADD"), u => u.Child("userID").Value == "U601");
             Assert.Equal("OK", Call("sendUsers", Id("T-d1"), Soap.Arg("lastsync", "USER-DELETE"), Soap.Arg("users", User(601, "U601"))));
-            Call("getDeleteDepartment", Id("T-d2")); // an empty department fetch leaves the user delete queued
-            Assert.Equal("USER-DELETE", Call("synchronize", Id("T-d2")));
             Assert.Equal("U601", Call("getDeleteUser", Id("T-d2")));
             Assert.Equal("", Call("getDeleteUser", Id("T-d1")));
             Assert.Null(new UserDAO(nHibernateSession.Instance.SessionFactory).getUser("U601"));

@@ -579,8 +579,8 @@ namespace AccessManagerCore
                 query.SetString("terminalID", terminalID);
                 query.SetMaxResults(1);//this should only return 0 or 1
                 IList<TerminalUserUIDMap> lstUIDCounters = query.List<TerminalUserUIDMap>();
-                // If there is no counter row, result stays 1 and the method returns 2. The UPDATE
-                // below then matches no row, so nothing is persisted.
+                // If there is no counter row, result stays 1 and the method returns 2; the row is
+                // then created below with that value.
                 if (lstUIDCounters.Count>0)
                 {
                     result = lstUIDCounters[0].Unique_ID;                   
@@ -595,7 +595,14 @@ namespace AccessManagerCore
                 strQuery = string.Format("UPDATE TerminalUserUIDMap SET  Unique_ID = {0} WHERE TerminalID=:terminalID", result);
                 query = pSession.CreateQuery(strQuery);
                 query.SetString("terminalID", terminalID);
-                query.ExecuteUpdate();
+                if (query.ExecuteUpdate() == 0)
+                {
+                    TerminalUserUIDMap counter = new TerminalUserUIDMap();
+                    counter.TerminalID = terminalID;
+                    counter.Unique_ID = result;
+                    pSession.Save(counter);
+                    pSession.Flush();
+                }
             }
             catch (Exception ex)
             {
@@ -696,8 +703,8 @@ namespace AccessManagerCore
             }
         }
         /// <summary>
-        /// Removes the counter row. The next generateTerminalUserUID then returns 2 without
-        /// recreating the row.
+        /// Removes the counter row. The next generateTerminalUserUID then returns 2 and creates
+        /// the row again.
         /// </summary>
         public void deleteTerminalUserUid(string terminalID)
         {
