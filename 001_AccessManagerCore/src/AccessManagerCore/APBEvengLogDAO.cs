@@ -65,6 +65,10 @@ namespace AccessManagerCore
             _Response.UserID = pNewAPBLog.User_ID;
             _Response.TerminalSN = pNewAPBLog.APB_TerminalSN;
 
+            // A user with no record has no APB state to check or keep, so the event is answered
+            // as it came, as with DISABLE.
+            if (_User == null) return _Response;
+
                 _APBConfig = _CfgDAO.getAPBConfig();
 
                 if (_APBConfig != null)
