@@ -595,8 +595,8 @@ namespace AMWebService
                                     //Send only to the specific group 
                                     mergeDAO.SyncMergeUser_ADD_ToDeptTerminals(terminalID);
                                 }
+                                //Sent to terminals in the same group and then merge, 
                             }
-                            //Sent to terminals in the same group and then merge, 
                             finally { tc.UpdateStatus(terminalID, "online"); }
                             tc.Dispose();
                             break;
