@@ -39,7 +39,7 @@ namespace AccessManagerCore
 
         public APBEvengLogDAO()
         {
-            nHibernateSession nSession = nHibernateSession.getNewInstance(90);
+            nHibernateSession nSession = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             m_SessionFactory = nSession.SessionFactory;
         }
         /// <summary>

@@ -36,7 +36,7 @@ namespace AccessManagerCore
 
         public AppSettings()
         {
-            nHibernateSession nSession = nHibernateSession.getNewInstance(90);
+            nHibernateSession nSession = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             m_nSession = nSession;
             m_cfg = new ConfigDAO(nSession.SessionFactory);
             if (m_cfg.readIsMaintenance() == "1") this._IsMaintenance = true; else this._IsMaintenance = false;

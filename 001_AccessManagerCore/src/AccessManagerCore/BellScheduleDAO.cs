@@ -640,7 +640,7 @@ namespace AccessManagerCore
 
                     if (keys.Count > 0)
                     {
-                        id = Int32.Parse(keys[0].RID.ToString());
+                        id = keys[0].RID;
                         id++;
                     }
 
@@ -696,7 +696,7 @@ namespace AccessManagerCore
 
                     if (keys.Count > 0)
                     {
-                        id = Int32.Parse(keys[0].RID.ToString());
+                        id = keys[0].RID;
                         id++;
                     }
 

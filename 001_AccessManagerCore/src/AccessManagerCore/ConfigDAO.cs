@@ -30,7 +30,7 @@ namespace AccessManagerCore
         {
             // Builds a fresh nHibernateSession rather than reusing a shared one, so this instance
             // holds its own factory.
-            nHibernateSession n = nHibernateSession.getNewInstance(90);
+            nHibernateSession n = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             m_SessionFactory = n.SessionFactory;
             m_Session = m_SessionFactory.OpenSession();
         }

@@ -223,7 +223,7 @@ namespace AccessManagerCore
             // Convert.ToInt32, after nothing has been changed.
             if (pPort.Trim().Length > 0)
             {
-                _DBPort = pPort.ToString().Trim();
+                _DBPort = pPort.Trim();
                 // The untrimmed text is converted, which still works for surrounding spaces, e.g.
                 // " 1433 " gives 1433.
                 _DBPort_Int = Convert.ToInt32(pPort);
@@ -446,7 +446,7 @@ namespace AccessManagerCore
             }
 
             string nDbConStr = string.Format("server={0};database={1};port={2};uid={3};pwd={4};"
-                       , new object[] {_DBServer, _DBName, nDBport, _DbUser, _DbPassword});
+                       , _DBServer, _DBName, nDBport, _DbUser, _DbPassword);
                 
             return nDbConStr;
         }
@@ -598,7 +598,7 @@ namespace AccessManagerCore
 
             //let the connection look at mysql database during server identification process
             string nDbConStr = string.Format("server={0};database={1};port={2};uid={3};pwd={4};"
-                       , new object[] {_DBServer, "test", nDBport, _DbUser, _DbPassword});
+                       , _DBServer, "test", nDBport, _DbUser, _DbPassword);
 
             return nDbConStr;
         }

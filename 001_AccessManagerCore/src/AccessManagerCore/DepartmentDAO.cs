@@ -30,7 +30,7 @@ namespace AccessManagerCore
         {
             // This DAO gets its own session from a new nHibernateSession instance. The other
             // constructors take an existing factory.
-            nHibernateSession nAccess = nHibernateSession.getNewInstance(90);  
+            nHibernateSession nAccess = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);  
                             
             m_SessionFactory = nAccess.SessionFactory;
             m_Session = m_SessionFactory.OpenSession();
@@ -378,7 +378,7 @@ namespace AccessManagerCore
 
                 if (Items.Count > 0)
                 {
-                    returnValue = int.Parse(Items[0].RID.ToString());
+                    returnValue = Items[0].RID;
                     returnValue++; //increment the RID parameter
                 }
 

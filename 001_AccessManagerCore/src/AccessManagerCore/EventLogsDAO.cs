@@ -26,7 +26,7 @@ namespace AccessManagerCore
 
         public EventLogsDAO()
         {
-            nHibernateSession nses = nHibernateSession.getNewInstance(90);
+            nHibernateSession nses = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             m_SessionFactory = nses.SessionFactory;
             m_Session = m_SessionFactory.OpenSession();
         }

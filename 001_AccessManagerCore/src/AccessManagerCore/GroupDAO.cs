@@ -30,7 +30,7 @@ namespace AccessManagerCore
         public GroupDAO() 
         {
             // A new nHibernateSession is created with 90 passed in, and only its factory is kept.
-            nHibernateSession nSession = nHibernateSession.getNewInstance(90);
+            nHibernateSession nSession = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             m_SessionFactory = nSession.SessionFactory;
         }
 
@@ -740,7 +740,7 @@ namespace AccessManagerCore
                 {
                     // RID is converted through its string form, so a value outside the Int32 range
                     // makes int.Parse throw.
-                    groupid = int.Parse(l[0].RID.ToString());
+                    groupid = l[0].RID;
                     groupid++;
                 }
 
@@ -789,7 +789,7 @@ namespace AccessManagerCore
                 IList<RIDMap> l = q.List<RIDMap>();
                 if (l.Count > 0)
                 {
-                    Aid = int.Parse(l[0].RID.ToString());
+                    Aid = l[0].RID;
                     Aid++;
                 }
 

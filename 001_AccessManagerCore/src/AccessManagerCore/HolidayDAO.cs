@@ -250,7 +250,7 @@ namespace AccessManagerCore
                 IList<RIDMap> rid = que.List<RIDMap>();
                 if (rid.Count > 0)
                 {
-                    _id = int.Parse(rid[0].RID.ToString());
+                    _id = rid[0].RID;
                     _id++;
                 }
 

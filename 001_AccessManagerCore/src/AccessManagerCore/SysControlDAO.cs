@@ -118,7 +118,7 @@ namespace AccessManagerCore
                 string selectsql = "";
                 try
                 {
-                    selectsql = string.Format("SELECT * FROM {0} WHERE {1}={2}", "access_session", "Session_ID", pSessionID);
+                    selectsql = string.Format("SELECT * FROM {0} WHERE {1}={2}", DBFields.DB_Session_TBL, DBFields.DB_Session_ID, pSessionID);
                     SqlCeDataAdapter da = new SqlCeDataAdapter(selectsql, conn);
 
                     conn.Open();
@@ -196,7 +196,7 @@ namespace AccessManagerCore
                 string selectsql = "";
                 try
                 {
-                    selectsql = String.Format("SELECT * FROM {0} WHERE {1}=@UserID AND {2}=@ClientIP", "access_session", "User_ID", "Client_IP");
+                    selectsql = String.Format("SELECT * FROM {0} WHERE {1}=@UserID AND {2}=@ClientIP", DBFields.DB_Session_TBL, DBFields.DB_Session_UserID, DBFields.DB_Session_Client_IP);
                     SqlCeCommand selectCommand = new SqlCeCommand(selectsql, conn);
                     selectCommand.Parameters.AddWithValue("@UserID", pUserID ?? String.Empty);
                     selectCommand.Parameters.AddWithValue("@ClientIP", pClinetIP ?? String.Empty);
@@ -273,7 +273,7 @@ namespace AccessManagerCore
                 string selectsql = "";
                 try
                 {
-                    selectsql = String.Format("SELECT * FROM {0} WHERE {1}={2}", "access_session", "Session_ID", pSessionID);
+                    selectsql = String.Format("SELECT * FROM {0} WHERE {1}={2}", DBFields.DB_Session_TBL, DBFields.DB_Session_ID, pSessionID);
                     SqlCeDataAdapter da = new SqlCeDataAdapter(selectsql, conn);
                    
                     conn.Open();
@@ -325,7 +325,7 @@ namespace AccessManagerCore
                 string selectsql = "";
                 try
                 {
-                    selectsql = String.Format("SELECT * FROM {0} WHERE {1}={2}", "access_session", "Session_ID", pSessionID);
+                    selectsql = String.Format("SELECT * FROM {0} WHERE {1}={2}", DBFields.DB_Session_TBL, DBFields.DB_Session_ID, pSessionID);
                     SqlCeDataAdapter da = new SqlCeDataAdapter(selectsql, conn);
                    
                     conn.Open();
@@ -371,7 +371,7 @@ namespace AccessManagerCore
             try {
                 conn = new SqlCeConnection(ControlDB_ConnectionString());
                 conn.Open();
-                 selectsql = string.Format("SELECT * FROM {0} WHERE {1} = {2}", "access_database_setup", "ApplicationID", 1);
+                 selectsql = string.Format("SELECT * FROM {0} WHERE {1} = {2}", DBFields.DB_Database_Setup_TBL, DBFields.DB_App_ID, (int)Common.APPLICATION_ID.ACCESSMANAGER);
                     SqlCeDataAdapter da = new SqlCeDataAdapter(selectsql, conn);
                     DataTable dt = new DataTable();
                     da.Fill(dt);
@@ -402,7 +402,7 @@ namespace AccessManagerCore
         }
         public static string ControlDB_File()
         {
-            string location = String.Format("{0}{1}", Data_App_Path(), "AccessManager_Config");
+            string location = String.Format("{0}{1}", Data_App_Path(), DBFields.CONTROL_DATABASE);
             return location;
         }
 
@@ -420,7 +420,7 @@ namespace AccessManagerCore
             {
                 try
                 {
-                    string selectsql = String.Format("select * from {0} where {1} = @LoginUser", "access_locale", "DRADEREX_User");
+                    string selectsql = String.Format("select * from {0} where {1} = @LoginUser", DBFields.DB_Locale_TBL, DBFields.DB_loc_User);
                     SqlCeCommand selectCommand = new SqlCeCommand(selectsql, conn);
                     selectCommand.Parameters.AddWithValue("@LoginUser", (object)pLocale.LoginUser ?? DBNull.Value);
                     SqlCeDataAdapter da = new SqlCeDataAdapter(selectCommand);
@@ -460,7 +460,7 @@ namespace AccessManagerCore
             {
                 try
                 {
-                    string selectsql = String.Format("select * from {0} where {1} = @LoginUser", "access_locale", "DRADEREX_User");
+                    string selectsql = String.Format("select * from {0} where {1} = @LoginUser", DBFields.DB_Locale_TBL, DBFields.DB_loc_User);
                     SqlCeCommand selectCommand = new SqlCeCommand(selectsql, conn);
                     selectCommand.Parameters.AddWithValue("@LoginUser", (object)pUserID ?? DBNull.Value);
                     SqlCeDataAdapter da = new SqlCeDataAdapter(selectCommand);

@@ -671,43 +671,43 @@ namespace AccessManagerCore
         public bool FP
         {
             get { return _FP; }
-            set { _FP = (bool)value; }
+            set { _FP = value; }
         }
 
         public bool SC
         {
             get { return _SC; }
-            set { _SC = (bool)value; }
+            set { _SC = value; }
         }
 
         public bool PIN
         {
             get { return _PIN; }
-            set { _PIN = (bool)value; }
+            set { _PIN = value; }
         }
 
         public bool Camera
         {
             get { return _CAM; }
-            set { _CAM = (bool)value; }
+            set { _CAM = value; }
         }
 
         public bool Sample_Unit
         {
             get { return _DEMO; }
-            set { _DEMO = (bool)value; }
+            set { _DEMO = value; }
         }
 
         public bool AllKey
         {
             get { return _ALLKEY; }
-            set { _ALLKEY = (bool)value; }
+            set { _ALLKEY = value; }
         }
 
         public bool MAD
         {
             get { return _MAD; }
-            set { _MAD = (bool)value; }
+            set { _MAD = value; }
         }
 
         public TERMINAL_CARDTYPE CardType

@@ -34,7 +34,7 @@ namespace AccessManagerCore
         {
             // The default constructor asks nHibernateSession for a new instance with the argument
             // 90 and keeps its session factory.
-            nHibernateSession nSession = nHibernateSession.getNewInstance(90);
+            nHibernateSession nSession = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             this.m_SessionFactory = nSession.SessionFactory;
         }
         ///////////////////////////////////////////////////////////////////////////////////////////

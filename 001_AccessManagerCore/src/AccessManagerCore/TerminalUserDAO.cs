@@ -31,7 +31,7 @@ namespace AccessManagerCore
         {
             // Gets a new nHibernateSession with the argument 90 and opens a session from its
             // factory.
-            nHibernateSession tSession = nHibernateSession.getNewInstance(90);
+            nHibernateSession tSession = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             m_SessionFactory = tSession.SessionFactory;
             m_Session = m_SessionFactory.OpenSession();
 

@@ -464,7 +464,7 @@ namespace AccessManagerCore
                 if (lstRidMap.Count>0)
                 {
                     // For example, RID 41 gives 42, and 42 is then written as the new RID.
-                    nUID = int.Parse(lstRidMap[0].RID.ToString());
+                    nUID = lstRidMap[0].RID;
                     nUID++;
                 }
                 Log.Info(string.Format("generated uid : {0} ", nUID));
@@ -544,7 +544,7 @@ namespace AccessManagerCore
 
                 if (lstUSer.Count > 0)
                 {
-                    nUID = (int)lstUSer[0].ID;
+                    nUID = lstUSer[0].ID;
                 }
             }
             catch (Exception ex)
@@ -2541,7 +2541,7 @@ namespace AccessManagerCore
                 IQuery q = session.CreateQuery("FROM UserSyncMap WHERE terminalID = :terminalID and Status = :status and HasSync= " + Convert.ToInt32(HasSync.FALSE) + " order by tm asc");
                 q.SetParameter("terminalID", terminalID);
                 q.SetParameter("status", status);
-                q.SetMaxResults(15);
+                q.SetMaxResults(Common.MAX_QUERY_RESULT);
                 IList<UserSyncMap> tempSyncList = q.List<UserSyncMap>();
                 List<UserSyncMap> lstREALSync = new List<UserSyncMap>();
                 // The number of terminals is used below as the expected ID step between
@@ -2635,7 +2635,7 @@ namespace AccessManagerCore
                 q.SetParameter("terminalID", pTerminalID);
                 q.SetParameter("userID", pUser_ID);
                 q.SetParameter("status", pStatus);
-                q.SetMaxResults(15);
+                q.SetMaxResults(Common.MAX_QUERY_RESULT);
                 IList<UserSyncMap> lstUSync = q.List<UserSyncMap>();
                 return lstUSync;
             }
@@ -2868,7 +2868,7 @@ namespace AccessManagerCore
 
                 if (ridMapList.Count > 0)
                 {
-                    nID = int.Parse(ridMapList[0].RID.ToString());
+                    nID = ridMapList[0].RID;
                     nID++;
                 }
                 BaseDAO.Log.Info(string.Format("generated uid : {0} ", nID));
@@ -3321,7 +3321,7 @@ namespace AccessManagerCore
                 IList<UserMap> users = q.List<UserMap>();
                 if (users.Count > 0)
                 {
-                    return (int)users[(users.Count)-1].ID;
+                    return users[(users.Count)-1].ID;
                 }
             }
             catch(Exception ex)
@@ -3431,9 +3431,9 @@ namespace AccessManagerCore
 
                     for (int i = 0; i < arrUserIds.Length; i++)
                     {
-                       UserMap usr = getUser(arrUserIds[i].ToString());
+                       UserMap usr = getUser(arrUserIds[i]);
                        // Each user's own ID is used as its terminal UID.
-                       tUserMapList.Add(new TerminalUserMap(terminalMap.TerminalID, arrUserIds[i].ToString(),usr.ID));
+                       tUserMapList.Add(new TerminalUserMap(terminalMap.TerminalID, arrUserIds[i],usr.ID));
                     }
                    
                 }
@@ -3500,8 +3500,8 @@ namespace AccessManagerCore
 
                     for (int i = 0; i < arrUserIds.Length; i++)
                     {
-                        UserMap usr = getUser(arrUserIds[i].ToString());
-                        tUserMapList.Add(new TerminalUserMap(tDept.TerminalID, arrUserIds[i].ToString(), usr.ID));
+                        UserMap usr = getUser(arrUserIds[i]);
+                        tUserMapList.Add(new TerminalUserMap(tDept.TerminalID, arrUserIds[i], usr.ID));
                     }
                 }
 

@@ -33,7 +33,7 @@ namespace AccessManagerCore
                 // without building one.
                 if (_SessionFactory == null)
                 {
-                    ConfigureNHibernate(90);
+                    ConfigureNHibernate(Common.DB_DEFAULT_TIMEOUT);
                 }
 
                 return _SessionFactory;
@@ -42,7 +42,7 @@ namespace AccessManagerCore
                 
         private nHibernateSession()
         {
-            ConfigureNHibernate(90);
+            ConfigureNHibernate(Common.DB_DEFAULT_TIMEOUT);
             ConfigureLog4Net();
         }
 
@@ -107,7 +107,7 @@ namespace AccessManagerCore
 
         public static nHibernateSession newInstance
         {
-            get { return getNewInstance(90); }
+            get { return getNewInstance(Common.DB_DEFAULT_TIMEOUT); }
         }
 
         public static nHibernateSession getNewInstance(int pTimeOut)
@@ -153,7 +153,7 @@ namespace AccessManagerCore
             if(pTimeOut>0)
                 dbInfo.DbTimeOut = pTimeOut;
             else
-                dbInfo.DbTimeOut = 90;
+                dbInfo.DbTimeOut = Common.DB_DEFAULT_TIMEOUT;
 
             // When the stored database type is unsupported or NO_DATABASE, the method returns
             // without building a factory and leaves the previous factory in place.
@@ -272,9 +272,7 @@ namespace AccessManagerCore
                 String RInstanceName = "";
                 String RDatabasePort = "";
                 String ConnStr;
-                String ServerTimeOut = "";
-                int serverTimeoutNumeric = 90;
-                ServerTimeOut = serverTimeoutNumeric.ToString();
+                String ServerTimeOut = Common.DB_DEFAULT_TIMEOUT.ToString();
                 ConnStr = SysControlDAO.ControlDB_ConnectionString();
 
                 SqlCeConnection myConn = new SqlCeConnection(ConnStr);
@@ -283,7 +281,7 @@ namespace AccessManagerCore
                 {
                     myConn.Open();
 
-                    String sql = "SELECT * FROM access_database_setup WHERE ApplicationID=" + 1;
+                    String sql = "SELECT * FROM access_database_setup WHERE ApplicationID=" + (int)Common.APPLICATION_ID.ACCESSMANAGER;
                     using(SqlCeDataAdapter dataAdapter = new SqlCeDataAdapter(sql, myConn))
                     {
                         dataAdapter.Fill(RdtDept);
@@ -304,7 +302,7 @@ namespace AccessManagerCore
                             }
                             else
                             {
-                                ServerTimeOut = 90.ToString();
+                                ServerTimeOut = Common.DB_DEFAULT_TIMEOUT.ToString();
                             }
                         }; 
                     }
@@ -430,7 +428,7 @@ namespace AccessManagerCore
                         IP = RServerIP;
                         if (RInstanceName.Length <= 0)
                         {
-                            IP = @"(LocalDb)\v11.0";
+                            IP = LocalDB.DEAFULT_LOCALDB_SERVER_INSTANCE;
                         }
                         else
                         {
@@ -440,8 +438,8 @@ namespace AccessManagerCore
                         props.Add("hibernate.connection.provider", "NHibernate.Connection.DriverConnectionProvider");
                         props.Add("hibernate.connection.driver_class", "NHibernate.Driver.SqlClientDriver");
 
-                        string _db_file_path = string.Format("{0}\\{1}.mdf", _targetFolder, "DRADEREXLocalDB");
-                        RConnStr = string.Format("Data Source={0};Initial Catalog={1};Integrated Security=true;AttachDBFilename={2};Connect Timeout={3}", IP, "DRADEREXLocalDB", _db_file_path, ServerTimeOut);
+                        string _db_file_path = string.Format("{0}\\{1}.mdf", _targetFolder, LocalDB.DEFAULT_LOCALDB_NAME);
+                        RConnStr = string.Format("Data Source={0};Initial Catalog={1};Integrated Security=true;AttachDBFilename={2};Connect Timeout={3}", IP, LocalDB.DEFAULT_LOCALDB_NAME, _db_file_path, ServerTimeOut);
 
                         _result = true;
                         break;
@@ -594,7 +592,7 @@ namespace AccessManagerCore
                     IP = _RServerIP;
                     if (String.IsNullOrEmpty(_RInstanceName))
                     {
-                        IP = "(LocalDb)\\v11.0";
+                        IP = LocalDB.DEAFULT_LOCALDB_SERVER_INSTANCE;
                     }
                     else
                     {
@@ -603,8 +601,8 @@ namespace AccessManagerCore
                     props.Add("dialect", "NHibernate.Dialect.MsSql2008Dialect");
                     props.Add("hibernate.connection.provider", "NHibernate.Connection.DriverConnectionProvider");
                     props.Add("hibernate.connection.driver_class", "NHibernate.Driver.SqlClientDriver");
-                    string _db_file_path = string.Format("{0}\\{1}.mdf", _targetFolder, "DRADEREXLocalDB");
-                    _RConnStr = string.Format("Data Source={0};Initial Catalog={1};Integrated Security=true;AttachDBFilename={2};Connect Timeout={3}", IP, "DRADEREXLocalDB", _db_file_path, ServerTimeOut);
+                    string _db_file_path = string.Format("{0}\\{1}.mdf", _targetFolder, LocalDB.DEFAULT_LOCALDB_NAME);
+                    _RConnStr = string.Format("Data Source={0};Initial Catalog={1};Integrated Security=true;AttachDBFilename={2};Connect Timeout={3}", IP, LocalDB.DEFAULT_LOCALDB_NAME, _db_file_path, ServerTimeOut);
                     
                     _result = true;
                     break;
@@ -665,13 +663,13 @@ namespace AccessManagerCore
                     }
                     else
                     {
-                        _IP = strarr[0].ToString().Trim();
-                        _port = strarr[1].ToString().Trim();
+                        _IP = strarr[0].Trim();
+                        _port = strarr[1].Trim();
                         return;
                     }
                 case 3:
-                    _IP = strarr[0].ToString().Trim()+ ":" + strarr[1].ToString().Trim();
-                    _port = strarr[2].ToString().Trim();
+                    _IP = strarr[0].Trim()+ ":" + strarr[1].Trim();
+                    _port = strarr[2].Trim();
                     return;
                 default:
                     _IP = "localhost";

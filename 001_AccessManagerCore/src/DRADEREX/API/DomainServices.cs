@@ -283,7 +283,7 @@ namespace DRADEREX.API
             {
                 if(value >= 0)
                 {
-                    _pageIndex = (Int32)value;
+                    _pageIndex = value;
                 }
             }
         }
