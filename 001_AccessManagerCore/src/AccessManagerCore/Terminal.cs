@@ -71,14 +71,14 @@ namespace AccessManagerCore
             {
                 // The getter clamps as well, because the field can be filled without going through
                 // the setter, and it leaves the clamped value in the field.
-                if (_last_update <= minDatetime) _last_update = new DateTime(2000, 1, 1);
+                if (_last_update <= minDatetime) _last_update = minDatetime;
                 return _last_update;
             }
             set
             {
                 // For example, DateTime.MinValue or 1999-12-31 is stored as 2000-01-01, and
                 // 2000-01-01 itself is kept unchanged.
-                if (value <= minDatetime) _last_update = new DateTime(2000, 1, 1);
+                if (value <= minDatetime) _last_update = minDatetime;
                 else _last_update = value;
             }
         }
@@ -87,12 +87,12 @@ namespace AccessManagerCore
         {
             get
             {
-                if (_last_log <= minDatetime) _last_log = new DateTime(2000, 1, 1);
+                if (_last_log <= minDatetime) _last_log = minDatetime;
                 return _last_log;
             }
             set
             {
-                if (value <= minDatetime) _last_log = new DateTime(2000, 1, 1);
+                if (value <= minDatetime) _last_log = minDatetime;
                 else _last_log = value;
             }
         }

@@ -481,7 +481,7 @@ namespace AccessManagerCore
 
                 // At most 15 user rows, oldest first, are handed out per call. The rest stay
                 // queued for following calls.
-                query.SetMaxResults(15);
+                query.SetMaxResults(Common.MAX_QUERY_RESULT);
                 IList<UserSyncMap> userSync = query.List<UserSyncMap>();
 
                 // An empty result turns the whole object into NONE, even though the queue row that
@@ -528,7 +528,7 @@ namespace AccessManagerCore
 
                 // At most 15 queue rows of this type, oldest first, go into one batch. They carry
                 // empty data IDs because only the queue row IDs are needed.
-                query.SetMaxResults(15);
+                query.SetMaxResults(Common.MAX_QUERY_RESULT);
                 IList<TerminalSyncMap> userSync = query.List<TerminalSyncMap>();
 
                 if (userSync.Count == 0)

@@ -59,8 +59,7 @@ namespace AccessManagerCore
             System.Collections.Generic.IList<TerminalSyncMap> oSynList = new System.Collections.Generic.List<TerminalSyncMap>();
             foreach (TerminalMap oTerm in oTerminalList)
             {
-                // 35 is the stored syncType value of GENERAL_SETTING, the type queued below.
-                qString = string.Format("FROM TerminalSyncMap WHERE syncType={0} and TerminalID=:terminalId", 35);
+                qString = string.Format("FROM TerminalSyncMap WHERE syncType={0} and TerminalID=:terminalId", (int)SyncType.GENERAL_SETTING);
 
                 IQuery q = session.CreateQuery(qString);
                 q.SetParameter("terminalId", oTerm.TerminalID);

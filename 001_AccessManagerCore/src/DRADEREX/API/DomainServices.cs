@@ -31,7 +31,7 @@ namespace DRADEREX.API
         private string _FirstName;
         private string _OtherName;
         private Int32 _DeptID;
-        private Boolean _hadDeptID;
+        private Boolean _hasDeptID;
         private Int32 _GroupID;
         private Boolean _hasGroupID;
         private Int32 _ShiftID;
@@ -137,11 +137,11 @@ namespace DRADEREX.API
         {
             get
             {
-                return _hadDeptID;
+                return _hasDeptID;
             }
             set
             {
-                _hadDeptID = value;
+                _hasDeptID = value;
             }
         }
 
@@ -297,7 +297,7 @@ namespace DRADEREX.API
         {
             UsersCriteria theUserCriteria = new UsersCriteria();
 
-            if (_hadDeptID)
+            if (_hasDeptID)
             {
                 theUserCriteria.departmentIDField = departmentIDField;
             }
