@@ -892,7 +892,7 @@ namespace AMWebService
                 }
                 catch (Exception exc)
                 {
-                    Log.Info(exc.Message.ToString());
+                    Log.Info(exc.Message);
                     throw exc;
                 }
                 finally { tc.Dispose(); }

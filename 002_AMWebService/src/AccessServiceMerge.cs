@@ -782,7 +782,7 @@ namespace AMWebService
                 }
                 catch (Exception ex)
                 {
-                    Log.Info(ex.Message.ToString());
+                    Log.Info(ex.Message);
                     throw ex;
                 }
                 finally

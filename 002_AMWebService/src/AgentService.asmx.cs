@@ -250,7 +250,7 @@ namespace AMWebService
                 {
                     // When a user belongs to several departments, only the first name returned is
                     // stored.
-                    evtLogs.Department = tList[0].ToString();
+                    evtLogs.Department = tList[0];
                 }
             }
             else
@@ -368,7 +368,7 @@ namespace AMWebService
                 }
                 catch (Exception x)
                 {
-                    Log.Error("Unable to verify log exists, error : " + x.Message.ToString());
+                    Log.Error("Unable to verify log exists, error : " + x.Message);
                     Log.Error("Log:" + decryptedlog);
                 }
 
@@ -385,12 +385,12 @@ namespace AMWebService
                         if (count <= 1)
                         {
                             count++;
-                            Log.Error("Insertion fail: " + count + " error : " + x.Message.ToString());
+                            Log.Error("Insertion fail: " + count + " error : " + x.Message);
                             continue;
                         }
                         else
                         {
-                            Log.Error("Unable to save log,all attempts Fail, error : " + x.Message.ToString());
+                            Log.Error("Unable to save log,all attempts Fail, error : " + x.Message);
                             Log.Error("Missing Log:" + decryptedlog);
                             // Rethrowing after the last attempt propagates out of
                             // AddEventMutlipleLog and stops the remaining logs in the batch.
@@ -442,13 +442,13 @@ namespace AMWebService
                         switch (i)
                         {
                             case 0:
-                                sServer = svar[i].ToString();
+                                sServer = svar[i];
                                 break;
                             case 1:
-                                sUser = svar[i].ToString();
+                                sUser = svar[i];
                                 break;
                             case 2:
-                                sPW = svar[i].ToString();
+                                sPW = svar[i];
                                 break;
                         }
 
@@ -474,13 +474,13 @@ namespace AMWebService
                         switch (i)
                         {
                             case 0:
-                                eServer = evar[i].ToString();
+                                eServer = evar[i];
                                 break;
                             case 1:
-                                eUser = evar[i].ToString();
+                                eUser = evar[i];
                                 break;
                             case 2:
-                                ePW = evar[i].ToString();
+                                ePW = evar[i];
                                 break;
                         }
 
@@ -496,7 +496,7 @@ namespace AMWebService
 
             // A user gets a notification file only when the channel flag is on and the target
             // number or address is non-empty.
-            usr = GetUsersmsemail(event_log.UserID.ToString());
+            usr = GetUsersmsemail(event_log.UserID);
             if (usr != null)
             {
 
