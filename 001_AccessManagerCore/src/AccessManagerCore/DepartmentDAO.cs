@@ -144,9 +144,7 @@ namespace AccessManagerCore
                 // onto the department sync row. Both rows then share one ID, which
                 // RemoveDepartmentSync relies on to delete the pair together.
                 session.Save(tsm[i]);
-                int sid = tsm[i].ID;
-
-                deptSyncMap[i].ID = sid;
+                deptSyncMap[i].ID = tsm[i].ID;
                 session.Save(deptSyncMap[i]);
 
             }

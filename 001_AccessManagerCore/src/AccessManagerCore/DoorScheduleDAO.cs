@@ -58,8 +58,7 @@ namespace AccessManagerCore
             for (int x = 0; x < _tsmaps.Count; x++)
             {
                 session.Save(_tsmaps[x]);
-                int temp = _tsmaps[x].ID;
-                synmaps[x].ID = temp;
+                synmaps[x].ID = _tsmaps[x].ID;
                 session.Save(synmaps[x]);
             }
         }

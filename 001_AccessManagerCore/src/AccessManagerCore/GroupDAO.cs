@@ -174,8 +174,7 @@ namespace AccessManagerCore
             for (int i = 0; i < nlist.Count; i++)
             {
                 session.Save(terminalList[i]);
-                int tID = terminalList[i].ID;
-                nlist[i].ID = tID;
+                nlist[i].ID = terminalList[i].ID;
                 session.Save(nlist[i]);
             }
 
@@ -309,8 +308,7 @@ namespace AccessManagerCore
                         for (int i = 0; i < nlist.Count; i++)
                         {
                             session.Save(terminalList[i]);
-                            int tID = terminalList[i].ID;
-                            nlist[i].ID = tID;
+                            nlist[i].ID = terminalList[i].ID;
                             session.Save(nlist[i]);
                         }
 

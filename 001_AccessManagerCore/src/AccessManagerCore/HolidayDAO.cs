@@ -89,8 +89,7 @@ namespace AccessManagerCore
             for (int i = 0; i < asyncmap.Count;i++ )
             {
                 session.Save(asyncmap[i]);
-                int id = asyncmap[i].ID;
-                holidaysync[i].ID = id;
+                holidaysync[i].ID = asyncmap[i].ID;
                 session.Save(holidaysync[i]);
             }
            #endregion

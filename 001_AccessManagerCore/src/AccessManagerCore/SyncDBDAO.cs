@@ -131,8 +131,7 @@ namespace AccessManagerCore
                         // become the SyncDBMap's ID.
                         TerminalSyncMap nMap = new TerminalSyncMap(pSyncDB.TerminalID, pSyncDB.SyncDBType, dtNow);
                         nSession.Save(nMap);
-                        int nID = nMap.ID;
-                        pSyncDB.ID = nID;
+                        pSyncDB.ID = nMap.ID;
                         nSession.Save(pSyncDB);
                         nSession.Transaction.Commit();
 

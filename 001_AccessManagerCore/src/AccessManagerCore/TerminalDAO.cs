@@ -295,11 +295,10 @@ namespace AccessManagerCore
                 string deleteEntryHQL = "";
                 string deleteStartsyncHQL = "";
                 string table_name = "";
-                SyncType syncType = pSyncType;
 
                 // The table chosen here holds the detail rows whose IDs are in pSyncID. Kinds left
                 // with an empty name only have their TerminalSyncMap rows deleted.
-                switch (syncType)
+                switch (pSyncType)
                 {
                     case SyncType.USER_ADD:
                         table_name = "UserSyncMap";
@@ -457,9 +456,8 @@ namespace AccessManagerCore
             try
             {
                 string tempStatus = "";
-                SyncType syncType = pSyncType;
 
-                switch (syncType)
+                switch (pSyncType)
                 {
                     case SyncType.USER_ADD:
                         tempStatus = "NEW";
@@ -562,9 +560,8 @@ namespace AccessManagerCore
             try
             {
                 string tempStatus = "";
-                SyncType syncType = pSyncType;
 
-                switch (syncType)
+                switch (pSyncType)
                 {
                     case SyncType.DEPARTMENT_ADD:
                         tempStatus = "NEW";
@@ -619,9 +616,8 @@ namespace AccessManagerCore
             try
             {
                 string tempStatus = "";
-                SyncType syncType = pSyncType;
 
-                switch (syncType)
+                switch (pSyncType)
                 {
                     case SyncType.GROUPS_ADD:
                         tempStatus = "NEW";
@@ -674,11 +670,10 @@ namespace AccessManagerCore
             try
             {
                 string tempStatus = "";
-                SyncType syncType = pSyncType;
 
                 // All three trigger kinds read rows marked "UPDATE". getSyncInfoObj only routes
                 // TRIGGERS_UPDATE here.
-                switch (syncType)
+                switch (pSyncType)
                 {
                     case SyncType.TRIGGERS_ADD:
                         tempStatus = "UPDATE";
@@ -731,9 +726,8 @@ namespace AccessManagerCore
             try
             {
                 string tempStatus = "";
-                SyncType syncType = pSyncType;
 
-                switch (syncType)
+                switch (pSyncType)
                 {
                     case SyncType.BELLSCHEDULE_ADD:
                         tempStatus = "NEW";
@@ -786,9 +780,8 @@ namespace AccessManagerCore
             try
             {
                 string tempStatus = "";
-                SyncType syncType = pSyncType;
 
-                switch (syncType)
+                switch (pSyncType)
                 {
                     case SyncType.DOORSCHEDULE_ADD:
                         tempStatus = "NEW";
@@ -843,9 +836,8 @@ namespace AccessManagerCore
             try
             {
                 string tempStatus = "";
-                SyncType syncType = pSyncType;
 
-                switch (syncType)
+                switch (pSyncType)
                 {
                     case SyncType.HOLIDAYS_ADD:
                         tempStatus = "NEW";

@@ -66,8 +66,7 @@ namespace AccessManagerCore
             for (int i = 0; i < tTSList.Count; i++)
             {
                 session.Save(tTSList[i]);
-                int TSID = tTSList[i].ID;
-                tUSMList[i].ID = TSID;
+                tUSMList[i].ID = tTSList[i].ID;
                 session.Save(tUSMList[i]);
             }
 

@@ -101,8 +101,7 @@ namespace AccessManagerCore
             for (int i = 0; i < tSyncMapList.Count; i++)
             {
                 session.Save(tSyncMapList[i]);
-                int val = tSyncMapList[i].ID;
-                sync[i].ID = val;
+                sync[i].ID = tSyncMapList[i].ID;
                 session.Save(sync[i]);
             }
 
@@ -179,8 +178,7 @@ namespace AccessManagerCore
             for (int i = 0; i < tSyncMapList.Count; i++)
             {
                 session.Save(tSyncMapList[i]);
-                int val = tSyncMapList[i].ID;
-                sync[i].ID = val;
+                sync[i].ID = tSyncMapList[i].ID;
                 session.Save(sync[i]);
             }
 
@@ -245,8 +243,7 @@ namespace AccessManagerCore
             for (int i = 0; i < tSyncMapList.Count; i++)
             {
                 session.Save(tSyncMapList[i]);
-                int val = tSyncMapList[i].ID;
-                sync[i].ID = val;
+                sync[i].ID = tSyncMapList[i].ID;
                 session.Save(sync[i]);
             }
         }
@@ -316,8 +313,7 @@ namespace AccessManagerCore
             for (int i = 0; i < tSyncMapList.Count; i++)
             {
                 session.Save(tSyncMapList[i]);
-                int val = tSyncMapList[i].ID;
-                sync[i].ID = val;
+                sync[i].ID = tSyncMapList[i].ID;
                 session.Save(sync[i]);
             }
 
@@ -376,8 +372,7 @@ namespace AccessManagerCore
             for (int i = 0; i < tSyncMapList.Count; i++)
             {
                 session.Save(tSyncMapList[i]);
-                int val = tSyncMapList[i].ID;
-                sync[i].ID = val;
+                sync[i].ID = tSyncMapList[i].ID;
                 session.Save(sync[i]);
             }
 
@@ -999,8 +994,7 @@ namespace AccessManagerCore
                     for (int i = 0; i < tSyncMapList.Count; i++)
                     {
                         session.Save(tSyncMapList[i]);
-                        int val = tSyncMapList[i].ID;
-                        sync[i].ID = val;
+                        sync[i].ID = tSyncMapList[i].ID;
                         session.Save(sync[i]);
                     }
 
