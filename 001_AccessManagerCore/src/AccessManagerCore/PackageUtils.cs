@@ -189,7 +189,6 @@ namespace AccessManagerCore
         /// </summary>
         public String GetDayRole(String tm_pattern)
         {
-            String dayRole = tm_pattern;
             int[] arr = new int[6];
 
             for (int x = 0; x < 6; x++)
@@ -200,7 +199,7 @@ namespace AccessManagerCore
                 {
                     var index = (x + 1) * 8 - i - 1;
                     arr[x] = arr[x] << 1;
-                    arr[x] |= dayRole[index] == '1' ? 1 : 0;
+                    arr[x] |= tm_pattern[index] == '1' ? 1 : 0;
                 }
             }
 
