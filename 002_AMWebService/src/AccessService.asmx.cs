@@ -89,9 +89,9 @@ namespace AMWebService
             {
                 sess = AccessManagerCore.nHibernateSession.Instance;
                 sc = new SyncDBController(sess);
-                SyncDBMap test;
+                SyncDBMap syncMap;
                 AccessManagerCore.TerminalDAO tDAO = new AccessManagerCore.TerminalDAO(sess);    //003c
-                test = sc.GetSync(terminalID, lastsync);
+                syncMap = sc.GetSync(terminalID, lastsync);
 
                 switch (lastsync)
                 {
@@ -115,7 +115,7 @@ namespace AMWebService
                         break;
 
                 }
-                sc.RemoveSync(test.ID);
+                sc.RemoveSync(syncMap.ID);
             }
             catch (Exception exc)
             {

@@ -212,9 +212,7 @@ namespace AMWebService
                 else
                 {
                     TimeZoneInfo tmz = TimeZoneInfo.FindSystemTimeZoneById(tz);
-                    DateTime a = evtLogs.TimeStamps;
-                    DateTime b = TimeZoneInfo.ConvertTimeFromUtc(evtLogs.TimeStamps, tmz);
-                    evtLogs.LocalTimeStamps = b;
+                    evtLogs.LocalTimeStamps = TimeZoneInfo.ConvertTimeFromUtc(evtLogs.TimeStamps, tmz);
                 }
 
                

@@ -476,7 +476,6 @@ namespace AMWebService
         }
         private String GetDayRole(String tm_pattern)
         {
-            String dayRole = tm_pattern;
             // Packs a 48-character '0'/'1' pattern into 6 bytes, 8 characters per byte, with the
             // first character of each group as the lowest bit. Example: "10000000" gives 0x01 and
             // "00000001" gives 0x80, so 48 '1's give "FFFFFFFFFFFF". A pattern shorter than 48
@@ -491,7 +490,7 @@ namespace AMWebService
                 {
                     var index = (x + 1) * 8 - i - 1;
                     arr[x] = arr[x] << 1;
-                    arr[x] |= dayRole[index] == '1' ? 1 : 0;
+                    arr[x] |= tm_pattern[index] == '1' ? 1 : 0;
                 }
             }
 
