@@ -776,7 +776,6 @@ namespace AMWebService
                 TerminalController tc = null;
                 string terminalTimezone;
 
-                int sent_count = 0;
                 try
                 {
                     switch (lastsync)
@@ -1105,7 +1104,6 @@ namespace AMWebService
                 TriggerController tc = new TriggerController(sess);
                 DateTime ts = DateTime.Now.ToUniversalTime();
                 AccessManagerCore.TerminalDAO tDAO = new AccessManagerCore.TerminalDAO(sess);
-                int sent_count = 0;
                 try
                 {
                     switch (lastsync)

@@ -1070,7 +1070,6 @@ namespace AMWebService
                 TriggerController tg = new TriggerController(nSession);
                 DateTime dateexec = DateTime.Now.ToUniversalTime();
                 TerminalDAO tDAO = new TerminalDAO(nSession);
-                int updatetrigger = 0;
                 try
                 {
                     switch (lastsync)
