@@ -29,7 +29,7 @@ namespace AccessManagerCore
         /// </summary>
         public GroupDAO() 
         {
-            // A new nHibernateSession is created with 90 passed in, and only its factory is kept.
+            // A new nHibernateSession is created with the default timeout, and only its factory is kept.
             nHibernateSession nSession = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             m_SessionFactory = nSession.SessionFactory;
         }

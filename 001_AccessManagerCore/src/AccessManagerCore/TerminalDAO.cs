@@ -32,8 +32,8 @@ namespace AccessManagerCore
         /// </summary>
         public TerminalDAO()
         {
-            // The default constructor asks nHibernateSession for a new instance with the argument
-            // 90 and keeps its session factory.
+            // The default constructor asks nHibernateSession for a new instance with the default
+            // timeout and keeps its session factory.
             nHibernateSession nSession = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             this.m_SessionFactory = nSession.SessionFactory;
         }

@@ -29,7 +29,7 @@ namespace AccessManagerCore
 
         public TerminalUserDAO()
         {
-            // Gets a new nHibernateSession with the argument 90 and opens a session from its
+            // Gets a new nHibernateSession with the default timeout and opens a session from its
             // factory.
             nHibernateSession tSession = nHibernateSession.getNewInstance(Common.DB_DEFAULT_TIMEOUT);
             m_SessionFactory = tSession.SessionFactory;
